@@ -1,0 +1,19 @@
+namespace AdventureRpg
+{
+    /// <summary>
+    /// The main class.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            using (Main game = new Main())
+            {
+                game.Run();
+            }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.IO;
+using Microsoft.Xna.Framework.Storage;
+using System.Collections.Generic;
+
+namespace DorroTia
+{
+    public class QuestHandler
+    {
+        public void Save(List<Quest> quests, int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
+        {
+            using (StorageContainer container1 = deviceManager.Device.OpenContainer(AdventureRpg.Main.storagePath))
+            {
+                container = container1;
+
+                string saveGameDirectory = Path.Combine(container.Path, "Data/SavedGames/");
+                Directory.CreateDirectory(saveGameDirectory);
+
+                StreamWriter writer = new StreamWriter(saveGameDirectory + "Quests_" + slot + ".tea");
+                foreach(Quest q in quests)
+                {
+                    writer.WriteLine(q.name);
+                    writer.WriteLine(q.isDone);
+                }
+                writer.Close();
+
+                container.Dispose();
+            }
+        }
+        public List<Quest> Load(int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
+        {
+            List<Quest> rtnList = new List<Quest>();
+            using (StorageContainer container1 = deviceManager.Device.OpenContainer(AdventureRpg.Main.storagePath))
+            {
+                container = container1;
+
+                string saveGameDirectory = Path.Combine(container.Path, "Data/SavedGames/");
+                Directory.CreateDirectory(saveGameDirectory);
+
+                StreamReader reader = new StreamReader(saveGameDirectory + "Quests_" + slot + ".tea");
+                while (!reader.EndOfStream)
+                {
+                    rtnList.Add(new Quest(reader.ReadLine()));
+                    rtnList[rtnList.Count - 1].isDone = bool.Parse(reader.ReadLine());
+                }
+                reader.Close();
+
+                container.Dispose();
+
+                return rtnList;
+            }
+        }
+    }
+}
