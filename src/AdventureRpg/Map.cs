@@ -91,9 +91,9 @@ namespace AdventureRpg
             enemies = new List<Enemy>();
             counters = new List<Counter>();
             items = new List<Item>();
-            tiles = new Tile[5, int.Parse(lines[0], System.Globalization.CultureInfo.InvariantCulture), int.Parse(lines[1], System.Globalization.CultureInfo.InvariantCulture)];
+            tiles = new Tile[5, int.Parse(lines[0], global::System.Globalization.CultureInfo.InvariantCulture), int.Parse(lines[1], global::System.Globalization.CultureInfo.InvariantCulture)];
             tileSize = int.Parse(lines[2]);
-            size = new Vector2(int.Parse(lines[0], System.Globalization.CultureInfo.InvariantCulture) * tileSize, int.Parse(lines[1], System.Globalization.CultureInfo.InvariantCulture) * tileSize);
+            size = new Vector2(int.Parse(lines[0], global::System.Globalization.CultureInfo.InvariantCulture) * tileSize, int.Parse(lines[1], global::System.Globalization.CultureInfo.InvariantCulture) * tileSize);
             for (int z = 0; z < tiles.GetLength(0); z++)
             {
                 for (int x = 0; x < size.X / tileSize; x++)

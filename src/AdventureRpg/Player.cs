@@ -852,6 +852,7 @@ namespace AdventureRpg {
 
             //Collision
 
+            {
             Tile[,,] tiles = map.tiles;
             int uboundX = tiles.GetUpperBound(0);
             int uboundY = tiles.GetUpperBound(1);
@@ -883,6 +884,7 @@ namespace AdventureRpg {
                         }
                     }
                 }
+            }
             }
 
             if (!isCharging) {

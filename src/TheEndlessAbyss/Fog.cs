@@ -60,7 +60,7 @@ namespace AdventureRpg
         public void Draw(SpriteBatch batch, Camera camera, Texture2D tex)
         {
             batch.Draw(tex, new Vector2(320 + (int)pos.X - (int)camera.pos.X, 240 + (int)pos.Y - (int)camera.pos.Y),
-                new Rectangle(0, 0, tex.Width, tex.Height), new Color(255, 255, 255, (byte)fade), 0.0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f );
+                new Rectangle(0, 0, tex.Width, tex.Height), new Color(255, 255, 255, (int)fade), 0.0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f );
         }
     }
 }

@@ -49,15 +49,15 @@ namespace AdventureRpg
             texPath=stats[2];
             explosions=new List<Explosion>();
             explosionTexPath=stats[3];
-            explosionType=int.Parse(stats[4], System.Globalization.CultureInfo.InvariantCulture);
-            fireType=int.Parse(stats[5], System.Globalization.CultureInfo.InvariantCulture);
-            speed=float.Parse(stats[6], System.Globalization.CultureInfo.InvariantCulture);
-            recastTime=int.Parse(stats[7], System.Globalization.CultureInfo.InvariantCulture);
-            mpCost=int.Parse(stats[8], System.Globalization.CultureInfo.InvariantCulture);
-            hpDamage=int.Parse(stats[9], System.Globalization.CultureInfo.InvariantCulture);
-            mpDamage=int.Parse(stats[10], System.Globalization.CultureInfo.InvariantCulture);
+            explosionType=int.Parse(stats[4], global::System.Globalization.CultureInfo.InvariantCulture);
+            fireType=int.Parse(stats[5], global::System.Globalization.CultureInfo.InvariantCulture);
+            speed=float.Parse(stats[6], global::System.Globalization.CultureInfo.InvariantCulture);
+            recastTime=int.Parse(stats[7], global::System.Globalization.CultureInfo.InvariantCulture);
+            mpCost=int.Parse(stats[8], global::System.Globalization.CultureInfo.InvariantCulture);
+            hpDamage=int.Parse(stats[9], global::System.Globalization.CultureInfo.InvariantCulture);
+            mpDamage=int.Parse(stats[10], global::System.Globalization.CultureInfo.InvariantCulture);
             self=bool.Parse(stats[11]);
-            castLife=int.Parse(stats[12], System.Globalization.CultureInfo.InvariantCulture);
+            castLife=int.Parse(stats[12], global::System.Globalization.CultureInfo.InvariantCulture);
             attackSound=stats[13];
             hitSound=stats[14];
         }

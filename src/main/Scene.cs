@@ -53,8 +53,8 @@ namespace AdventureRpg
                     event_handle_switch=int.Parse(reader.ReadLine());
                     while(!reader.EndOfStream)
                     {
-                        int xPos=int.Parse(reader.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
-                        int yPos=int.Parse(reader.ReadLine(), System.Globalization.CultureInfo.InvariantCulture);
+                        int xPos=int.Parse(reader.ReadLine(), global::System.Globalization.CultureInfo.InvariantCulture);
+                        int yPos=int.Parse(reader.ReadLine(), global::System.Globalization.CultureInfo.InvariantCulture);
                         pos.Add(new Vector2(xPos, yPos));
                         header.Add(reader.ReadLine());
                         text_1.Add(reader.ReadLine());

@@ -187,7 +187,7 @@ namespace AdventureRpg
 			screenSize = new Rectangle(16, 16, 608, 448);
 
 			// Render Target Setup
-			target = new RenderTarget2D(graphics.GraphicsDevice, 640, 480, 1, SurfaceFormat.Color);
+			target = new RenderTarget2D(graphics.GraphicsDevice, 640, 480);
 
 			// Declare Storage Path
 			storagePath = "TEA";
@@ -3510,13 +3510,13 @@ namespace AdventureRpg
 		protected override void Draw(GameTime gametime)
 		{
 			// Set Up Target And Clear Buffer
-			graphics.GraphicsDevice.SetRenderTarget(0, target);
+			graphics.GraphicsDevice.SetRenderTarget(target);
 			GraphicsDevice.Clear(Color.Black);
 
 			// Start Screen
 			if (currentState == CurrentState.Start)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				font.Draw(batch, font.xLarge, "The Endless Abyss", new Vector2(96, 96));
 				font.Draw(batch, font.large, "Press Start", new Vector2(224, 224));
 
@@ -3531,14 +3531,14 @@ namespace AdventureRpg
 			// Title Screen
 			if (currentState == CurrentState.Title)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				title.Draw(batch, system, window, font);
 				batch.End();
 			}
 
 			if (currentState == CurrentState.Explore || currentState == CurrentState.Battle || currentState == CurrentState.Menu)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None);
+				batch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
 				// Draw Map Layers
 				map.Draw(batch, camera);
 
@@ -3546,7 +3546,7 @@ namespace AdventureRpg
 				player.Draw(batch, camera, map);
 				batch.End();
 
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				// Draw Player Particles
 				player.DrawParticles(batch, camera);
 
@@ -3557,13 +3557,13 @@ namespace AdventureRpg
 				map.DrawStatBars(batch, player, font);
 				batch.End();
 
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				// Draw Fog And Weather
 				map.DrawFog(batch, camera);
 				map.DrawWeather(batch, camera);
 				batch.End();
 
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				// RunTime Scenes
 				if (scene.on && currentState == CurrentState.Explore)
 				{
@@ -3579,7 +3579,7 @@ namespace AdventureRpg
 				// Runtime Menu
 				if (currentState == CurrentState.Menu)
 				{
-					batch.Begin(SpriteBlendMode.AlphaBlend);
+					batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 					// Draw Menu
 					menu.Draw(batch, window, font, player, items, magicks, weapons, system);
 					batch.End();
@@ -3589,7 +3589,7 @@ namespace AdventureRpg
 			// Draw Shop
 			if (currentState == CurrentState.Shop)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				shop.Draw(batch, gametime, font, menu, items, weapons, window);
 				batch.End();
 			}
@@ -3597,7 +3597,7 @@ namespace AdventureRpg
 			// Draw Tutorial
 			if (currentState == CurrentState.Tutorial)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				tutorial.Draw(batch, font, window);
 				batch.End();
 			}
@@ -3605,7 +3605,7 @@ namespace AdventureRpg
 			// Draw World Map
 			if (currentState == CurrentState.WorldMap)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				worldMap.Draw(batch, font, window);
 				batch.End();
 			}
@@ -3613,7 +3613,7 @@ namespace AdventureRpg
 			// Draw Credits
 			if (currentState == CurrentState.Credits)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				credits.Draw(batch, font);
 				batch.End();
 			}
@@ -3621,7 +3621,7 @@ namespace AdventureRpg
 			// Name Selector
 			if (currentState == CurrentState.NameSelect)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				nameSelector.Draw(batch, window, font);
 				batch.End();
 			}
@@ -3629,7 +3629,7 @@ namespace AdventureRpg
 			// Draw Transition
 			if (currentState == CurrentState.Transition)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				transition.Draw(batch);
 
 				if (transition.isDone)
@@ -3642,7 +3642,7 @@ namespace AdventureRpg
 			// Load Screen
 			if (currentState == CurrentState.LoadScreen)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				foreach (LoadScreen load_screen in load_screens)
 				{
 					if (load_screen.isVisible == true)
@@ -3657,18 +3657,18 @@ namespace AdventureRpg
 			// Game Over
 			if (currentState == CurrentState.GameOver)
 			{
-				batch.Begin(SpriteBlendMode.AlphaBlend);
+				batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				font.Draw(batch, font.xLarge, "Game Over...", new Vector2(160, 96));
 				font.Draw(batch, font.medium, "Press Start to Continue", new Vector2(128, 224));
 				batch.End();
 			}
 
 			// Set Up Backbuffer and Draw
-			batch.Begin(SpriteBlendMode.AlphaBlend);
-			graphics.GraphicsDevice.SetRenderTarget(0, null);
+			batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
+			graphics.GraphicsDevice.SetRenderTarget(null);
 			graphics.GraphicsDevice.Clear(Color.Black);
 
-			batch.Draw(target.GetTexture(), screenSize, Color.White);
+			batch.Draw(target, screenSize, Color.White);
 
 			batch.End();
 			base.Draw(gametime);
@@ -4808,14 +4808,12 @@ namespace AdventureRpg
 			transition = new Transition(tranType, color, speed);
 			transition.screenTex = mapContent.Load<Texture2D>(transition.screenTexPath);
 			// Grab Screen For Transition
-			ResolveTexture2D screen = new ResolveTexture2D(graphics.GraphicsDevice,
-				graphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
-				graphics.GraphicsDevice.PresentationParameters.BackBufferHeight,
-				1, graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+			Color[] screen = new Color[640 * 480];
+			target.GetData<Color>(screen);
+			lastScreen = new Texture2D(graphics.GraphicsDevice, 640, 480);
+			lastScreen.SetData<Color>(screen);
 
-			graphics.GraphicsDevice.ResolveBackBuffer(screen);
-
-			transition.screen = screen;
+			transition.screen = lastScreen;
 		}
 
 		public void LoadMapItems()

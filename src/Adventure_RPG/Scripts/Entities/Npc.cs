@@ -49,9 +49,9 @@ namespace AdventureRpg
 
             walkPath = atts[2];
             path = walkPath[0];
-            walkSpeed = int.Parse(atts[3], System.Globalization.CultureInfo.InvariantCulture);
+            walkSpeed = int.Parse(atts[3], global::System.Globalization.CultureInfo.InvariantCulture);
 
-            maxHp = int.Parse(atts[4], System.Globalization.CultureInfo.InvariantCulture);
+            maxHp = int.Parse(atts[4], global::System.Globalization.CultureInfo.InvariantCulture);
             hp = maxHp;
 
             attackable = bool.Parse(atts[5]);
@@ -59,7 +59,7 @@ namespace AdventureRpg
             scenes = atts[6].Split('#');
 
             itemNames = atts[7].Split('#');
-            spawnChance = int.Parse(atts[8], System.Globalization.CultureInfo.InvariantCulture);
+            spawnChance = int.Parse(atts[8], global::System.Globalization.CultureInfo.InvariantCulture);
 
             pos = position + new Vector2(tilesize / 2, tilesize);
             animations = new Dictionary<String, Animation>();
