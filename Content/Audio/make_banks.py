@@ -28,14 +28,17 @@ def name64(s):
 
 
 def xgs():
-    # Header (77 bytes): 'XGFS', content version 46, tool version 42, crc,
+    # Header (77 bytes): "XGSF" (uint 0x46534758), content version 46, tool version 42, crc,
     # timestamp, platform 1, counts, then 11 table offsets.
+    # There are no variables, RPC curves or DSP presets; MonoGame still seeks
+    # to the (empty) variable tables, so they point at the end of the file.
     cats_off = 77
     names_off = cats_off + 10 * len(CATEGORIES)
-    head = struct.pack("<4sHHHQB", b"XGFS", 46, 42, 0, 0, 1)
+    end = names_off + sum(len(n.encode("utf-8")) + 1 for n in CATEGORIES)
+    head = struct.pack("<4sHHHQB", b"XGSF", 46, 42, 0, 0, 1)
     head += struct.pack("<7H", len(CATEGORIES), 0, 0, 0, 0, 0, 0)  # cats, vars, ?, ?, rpcs, dsp presets, dsp params
-    head += struct.pack("<11I", cats_off, NONE, NONE, NONE, NONE, NONE,
-                        names_off, NONE, NONE, NONE, NONE)
+    head += struct.pack("<11I", cats_off, end, NONE, NONE, NONE, NONE,
+                        names_off, end, NONE, NONE, NONE)
     body = b""
     for i, name in enumerate(CATEGORIES):
         # max instances (255 = no limit), fade in/out ms, instance flags,
@@ -46,13 +49,19 @@ def xgs():
     return head + body
 
 
-def sound(wave_bank, track, loop, category):
+def sound(offset, category, wave_bank, track, loop):
+    """One XACT sound; offset is where it sits in the .xsb file."""
     if not loop:
-        # Simple sound: plays one wave once.
+        # Simple sound: flags 0, category, volume, pitch, priority, entry
+        # length, then the wave (track index in the wave bank, wave bank index).
         return struct.pack("<BHBhBHHB", 0x00, category, VOLUME_0DB, 0, 0, 12, track, wave_bank)
-    # Complex sound with one track holding one PlayWave event (event type 1,
-    # time 0) whose loop count 255 means "loop forever"; event list follows the track.
-    return None
+    # Complex sound (flags 1) with one track whose single PlayWave event
+    # (type 1, time 0, separator 0xFF) has loop count 255 = loop forever.
+    # The track entry points at its event list, which follows it directly.
+    events = offset + 10 + 9
+    return (struct.pack("<BHBhBHB", 0x01, category, VOLUME_0DB, 0, 0, 36, 1)
+            + struct.pack("<BIHH", VOLUME_0DB, events, 0, 0)
+            + struct.pack("<BIHBBHBBHH", 1, 1, 0, 0xFF, 0, track, wave_bank, 255, 0, 0))
 
 
 def xsb():
@@ -66,15 +75,8 @@ def xsb():
     sounds_off = wavebanks_off + 64 * len(BANKS)
     sounds, offsets = b"", []
     for name, bank, track, loop, cat in cues:
-        here = sounds_off + len(sounds)
-        offsets.append(here)
-        if loop:
-            events_off = here + 10 + 9
-            sounds += struct.pack("<BHBhBHB", 0x01, cat, VOLUME_0DB, 0, 0, 36, 1)  # 1 track
-            sounds += struct.pack("<BIHH", VOLUME_0DB, events_off, 0, 0)        # track: volume, events, no filter
-            sounds += struct.pack("<BIHBBHBBHH", 1, 1, 0, 0xFF, 0, track, bank, 255, 0, 0)
-        else:
-            sounds += struct.pack("<BHBhBHHB", 0x00, cat, VOLUME_0DB, 0, 0, 12, track, bank)
+        offsets.append(sounds_off + len(sounds))
+        sounds += sound(offsets[-1], cat, bank, track, loop)
     simple_off = sounds_off + len(sounds)
     simple = b"".join(struct.pack("<BI", 0x04, off) for off in offsets)
     names_off = simple_off + len(simple)

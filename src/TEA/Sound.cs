@@ -22,9 +22,9 @@ namespace TEA
             // Create our audio engine, wave banks, and sound banks.
             this.audio_engine = new AudioEngine("Content\\Audio\\Music_Archive.xgs");
             this.sound_bank = new SoundBank(this.audio_engine, "Content\\Audio\\Sound.xsb");
-            this.bgmusic = new WaveBank(this.audio_engine, "Content\\Audio\\BGM.xwb", 0, 2);
-            this.bgsound = new WaveBank(this.audio_engine, "Content\\Audio\\BGS.xwb", 0, 2);
-            this.soundfx = new WaveBank(this.audio_engine, "Content\\Audio\\SFX.xwb", 0, 2);
+            this.bgmusic = new WaveBank(this.audio_engine, "Content\\Audio\\BGM.xwb");
+            this.bgsound = new WaveBank(this.audio_engine, "Content\\Audio\\BGS.xwb");
+            this.soundfx = new WaveBank(this.audio_engine, "Content\\Audio\\SFX.xwb");
 
             this.sfx = new List<Cue>();
         }
