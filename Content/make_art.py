@@ -97,7 +97,7 @@ save("System/Faces", 192, 96, lambda x, y: (60, 90, 200, 255) if x < 96 else (60
 flat("System/StatBar", 8, 8, (255, 255, 255, 255))
 flat("System/Pane", 640, 480, (255, 255, 255, 255))
 save("System/WorldMap", 640, 480, lambda x, y: (60, 150, 70, 255) if (x - 380) ** 2 / 4 + (y - 260) ** 2 < 19000 else (30, 60, 140, 255))
-save("System/Icons/Feather", 32, 32, lambda x, y: (250, 240, 180, 255) if abs(y - 16) < x // 3 and x < 28 else CLEAR)
+save("System/Icons/Feather", 32, 32, lambda x, y: (250, 240, 180, 255) if abs(y - 16) < (31 - x) // 3 and x > 3 else CLEAR)
 flat("System/Icons/Herb Leaf", 32, 32, (80, 200, 80, 255), (30, 90, 30, 255))
 flat("System/Icons/Ginseng Leaf", 32, 32, (120, 120, 230, 255), (40, 40, 110, 255))
 flat("System/Icons/Guild Badge", 32, 32, (230, 200, 60, 255), (120, 90, 20, 255))
