@@ -28,12 +28,15 @@ namespace AdventureRpg {
 
             maxHp = 12;
             hp = maxHp;
+            buffedHp = maxHp;
 
             maxMp = 12;
             mp = maxMp;
+            buffedMp = maxMp;
 
             maxSp = 100;
             sp = maxSp;
+            buffedSp = maxSp;
 
             level = 1;
 
@@ -491,7 +494,7 @@ namespace AdventureRpg {
                                 power += 1;
                                 if (power > maxPower) { power = maxPower; }
 
-                                e1.hp -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
+                                e1.hp -= w.attack + w.attackCharge;
                                 if (e1.hp <= 0) {
                                     e1.hp = 0;
                                 }
@@ -503,11 +506,11 @@ namespace AdventureRpg {
                                 }
                                 e1.invincibleTimer = 300;
 
-                                e1.bravery -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
+                                e1.bravery -= w.attack + w.attackCharge;
                                 if (e1.bravery <= 0) {
                                     e1.bravery = 0;
                                 }
-                                e1.stunResist -= weapons[selectedWeapon].stun;
+                                e1.stunResist -= w.stun;
                                 if (e1.stunResist <= 0) { e1.stunResist = 0; }
                                 if (e1.stunResist == 0 || e1.bravery == 0) {
                                     if (e1.recoverTimer == 0) {
@@ -533,7 +536,7 @@ namespace AdventureRpg {
                                 if (n1.invincibleTimer == 0) {
                                     if (pa.collision.Intersects(n1.collision)) {
 
-                                        n1.hp -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
+                                        n1.hp -= w.attack + w.attackCharge;
                                         if (n1.hp <= 0) { n1.hp = 0; }
                                         if (n1.hp >= n1.maxHp) { n1.hp = n1.maxHp; }
                                         if (n1.hp == 0) {
@@ -821,7 +824,7 @@ namespace AdventureRpg {
 
             //Animation
 
-            if (padState.ThumbSticks.Left.Y > -0.5f && padState.ThumbSticks.Left.Y < 0.5f && padState.ThumbSticks.Left.X > -0.5f && padState.ThumbSticks.Left.X < 0.5f) {
+            if (padState.ThumbSticks.Left.Y > -0.5f && padState.ThumbSticks.Left.Y < 0.5f && padState.ThumbSticks.Left.X > -0.5f && padState.ThumbSticks.Left.X < 0.5f && keyState.IsKeyUp(Keys.Up) && keyState.IsKeyUp(Keys.Down) && keyState.IsKeyUp(Keys.Left) && keyState.IsKeyUp(Keys.Right)) {
                 currentAnimation = currentAnimation.Replace("Walk", "Stand");
                 currentAnimation = currentAnimation.Replace("Run", "Stand");
 

@@ -27,6 +27,7 @@ namespace AdventureRpg
 
         public void LoadSaveFiles( ref StorageContainer container, StorageDeviceManager deviceManager )
         {
+            saveFiles.Clear( );
             for ( int i = 0; i < 7; i++ )
             {
                 saveFiles.Add( new SaveFile( ) );

@@ -512,6 +512,11 @@ namespace TEA
                 main_equips.Add(new Weapon(quest.rewardEquip));
             }
 
+            if (quest.rewardItem != "")
+            {
+                item_handler.Add(quest.rewardItem, quest.rewardQuantity, main_items);
+            }
+
             return main_items;
         }
     }
