@@ -448,6 +448,7 @@ namespace AdventureRpg
 								#region Storage
 								// Load all game elements
 								system.LoadGame((int)title.pos.Y, map, ref player, items, ref weapons, ref magicks, ref quests, ref locations, menu, ref container, deviceManager, sound, ref eventHandles);
+								player.attackTimer = 300;
 
 								// Load Player, Weapons, Magick to Battle
 								LoadPlayer();

@@ -486,7 +486,7 @@ namespace TEA
         {
             foreach (Quest q in main_quests)
             {
-                if (q.name == quest_name && !q.isDone)
+                if (q.name == quest_name && (!q.isDone || q.repeatable))
                 {
                     q.isDone = true;
                     menu.gold += q.rewardGold;
