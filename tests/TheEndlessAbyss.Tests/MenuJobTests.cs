@@ -1,0 +1,84 @@
+using System.Collections;
+using AdventureRpg;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace TheEndlessAbyss.Tests
+{
+    public class MenuJobTests
+    {
+        [Fact]
+        public void Items_puts_a_usable_item_in_the_quick_slot_and_Left_Ctrl_uses_it()
+        {
+            GameRunner.Run(Script);
+
+            static IEnumerable Script(GameRunner g)
+            {
+                yield return JobSteps.NewGame(g);
+                Player player = g.Get<Player>("player");
+                Menu menu = g.Get<Menu>("menu");
+                Item herb = g.items[0];
+                g.items[2].count = 1; // Guild Badge
+                yield return g.Press(Keys.M);
+                yield return JobSteps.Down(g, 1);
+                yield return g.Press(Keys.Enter);
+                Assert.Equal(Menu.CurrentState.Item, menu.currentState);
+                yield return JobSteps.Down(g, 2);
+                yield return g.Press(Keys.Enter);
+                Assert.Equal(0, menu.layer);
+
+                yield return g.Press(Keys.Enter); // the cursor is back on Herb Leaf
+                yield return g.Press(Keys.Enter);
+                Assert.Equal(new[] { herb }, player.items);
+
+                yield return g.Press(Keys.Escape);
+                yield return JobSteps.Down(g, 6);
+                yield return g.Press(Keys.Enter); // Return
+                Assert.Equal(Main.CurrentState.Explore, Main.currentState);
+
+                player.hp = player.buffedHp - 3;
+                yield return g.Hold(Keys.LeftControl, 1);
+                Assert.Equal((player.buffedHp, 3), (player.hp, herb.count));
+                Assert.Contains(g.Get<Map>("map").counters, c => c.value == "5");
+            }
+        }
+
+        [Fact]
+        public void Gear_equips_a_weapon_Magicks_opens_only_with_one_and_ExitGame_quits()
+        {
+            GameRunner game = GameRunner.Run(Script);
+            Assert.False(game.ScriptFinished);
+
+            static IEnumerable Script(GameRunner g)
+            {
+                yield return JobSteps.NewGame(g);
+                Player player = g.Get<Player>("player");
+                Menu menu = g.Get<Menu>("menu");
+                yield return g.Press(Keys.M);
+                yield return JobSteps.Down(g, 2);
+                yield return g.Press(Keys.Enter);
+                yield return JobSteps.Down(g, 1); // Short Bow
+                yield return g.Press(Keys.Enter);
+                yield return g.Press(Keys.Enter); // into the first slot
+                Assert.Same(g.weapons[1], player.weapons[0]);
+
+                yield return g.Press(Keys.Escape);
+                yield return JobSteps.Down(g, 3);
+                yield return g.Press(Keys.Enter);
+                Assert.Equal(Menu.CurrentState.Hub, menu.currentState);
+
+                yield return g.Press(Keys.Escape);
+                g.magicks.Add(new Magick("Fire Ball"));
+                yield return g.Press(Keys.M);
+                yield return JobSteps.Down(g, 3);
+                yield return g.Press(Keys.Enter);
+                Assert.Equal(Menu.CurrentState.Magick, menu.currentState);
+
+                yield return g.Press(Keys.Escape);
+                yield return JobSteps.Down(g, 7);
+                yield return g.Press(Keys.Enter);
+                Assert.Fail("Enter on ExitGame did not quit the game");
+            }
+        }
+    }
+}
