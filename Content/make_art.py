@@ -251,7 +251,8 @@ def layer(rows, index_of):
 for name, rows in MAPS.items():
     w, h = len(rows[0]), len(rows)
     assert all(len(r) == w for r in rows), name
-    save("Maps/Layouts/Layer1(Ground)/" + name, w, h, layer(rows, lambda c: 2 if c == "#" else 1 if c == "," else 0))
+    floor = max(".,", key="".join(rows).count)  # the ground under an NPC
+    save("Maps/Layouts/Layer1(Ground)/" + name, w, h, layer(rows, lambda c: 2 if c == "#" else 1 if (floor if c.isdigit() else c) == "," else 0))
     save("Maps/Layouts/Layer2(Overlay)/" + name, w, h, layer(rows, lambda c: 0 if c == "*" else None))
     save("Maps/Layouts/Layer3(Objects)/" + name, w, h, layer(rows, lambda c: {"T": 0, "R": 1}.get(c)))
     save("Maps/Layouts/Layer4(Events)/" + name, w, h, layer(rows, lambda c: int(c) if c.isdigit() else None))

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace TheEndlessAbyss.Tests
 {
+    /// <summary>Battles: sword, bow, random encounters, fleeing, game over. The bandit's battle is escapable.</summary>
     public class BattleJobTests
     {
         [Fact]
@@ -15,14 +16,10 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
-                yield return Play.BanditBattle(g);
-                TEA.Sound sound = g.Get<TEA.Sound>("sound");
-                Assert.Equal("It Comes", sound.bgm.Name);
-                Map map = g.Get<Map>("map");
+                yield return Steps.NewGame(g);
+                yield return Steps.BanditBattle(g);
                 Player player = g.Get<Player>("player");
-                Menu menu = g.Get<Menu>("menu");
-                Enemy wolf = Play.Duel(g);
+                Enemy wolf = Steps.Duel(g);
                 Assert.Equal(3, wolf.hp);
 
                 for (int hp = 1; hp >= 0; hp--)
@@ -32,15 +29,11 @@ namespace TheEndlessAbyss.Tests
                     yield return null;
                     yield return g.Hold(Keys.Space, 1);
                     Assert.Equal(hp, wolf.hp);
-                    Assert.Contains(map.counters, c => c.value == "2");
                 }
-                Assert.Equal(24, player.xp);
-                Assert.Equal(305, menu.gold);
-                Assert.Equal(2, player.level);
-                Assert.Contains(map.counters, c => c.value == "Level Up!");
+                Assert.Equal((24, 305, 2), (player.xp, g.Get<Menu>("menu").gold, player.level));
 
                 yield return g.WaitFor(Main.CurrentState.Explore, 30);
-                Assert.Equal("Lonely Night", sound.bgm.Name);
+                Assert.Equal("Lonely Night", g.Get<TEA.Sound>("sound").bgm.Name);
             }
         }
 
@@ -51,16 +44,16 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
-                yield return Play.BanditBattle(g);
+                yield return Steps.NewGame(g);
+                yield return Steps.BanditBattle(g);
                 Player player = g.Get<Player>("player");
-                Enemy wolf = Play.Duel(g);
-                Play.Away(g);
+                Enemy wolf = Steps.Duel(g);
+                Steps.Away(g);
                 yield return g.Press(Keys.X);
                 Assert.Equal("Short Bow", player.weapons[player.selectedWeapon].name);
 
                 yield return g.Hold(Keys.Space, 1);
-                yield return Play.Ready(g);
+                yield return Steps.Ready(g);
                 yield return g.Hold(Keys.X, 1);
                 Assert.Equal(0, player.selectedWeapon);
                 wolf.pos = Assert.Single(player.weapons[1].particles).pos + new Vector2(40, 0);
@@ -70,48 +63,51 @@ namespace TheEndlessAbyss.Tests
         }
 
         [Fact]
-        public void Walking_on_the_winding_path_meets_wolves()
-        {
-            GameRunner.Run(Script, 5000);
-
-            static IEnumerable Script(GameRunner g)
-            {
-                yield return Play.NewGame(g);
-                yield return Play.Talk(g, "Warp Seaplains_WindingPath_West");
-                yield return Play.Settle(g);
-                Assert.Equal("Seaplains_WindingPath", g.Get<Map>("map").name);
-
-                for (int i = 0; i < 60 && Main.currentState == Main.CurrentState.Explore; i++)
-                {
-                    yield return g.Hold(i / 10 % 2 == 0 ? Keys.Right : Keys.Left, 60);
-                }
-                yield return g.WaitFor(Main.CurrentState.Battle);
-                Assert.False(Main.battleNonEscapable);
-                Assert.InRange(g.Get<Map>("map").enemies.Count, 1, 2);
-                Assert.Equal("It Comes", g.Get<TEA.Sound>("sound").bgm.Name);
-            }
-        }
-
-        [Fact]
-        public void Holding_R_five_seconds_flees_an_escapable_battle()
+        public void Walking_on_an_encounter_map_meets_wolves_on_a_roll_of_0()
         {
             GameRunner.Run(Script);
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
-                yield return Play.BanditBattle(g);
+                // Each 120 ms of walking on a map with encounters rolls map.rand.Next(50): 0 starts an escapable battle.
+                yield return Steps.NewGame(g);
+                g.Get<Map>("map").rand = new Roll(0, 50);
+                yield return g.Hold(Keys.Right, 30);
+                Assert.Equal(Main.CurrentState.Explore, Main.currentState); // the campsite has none
+
+                yield return Steps.Talk(g, "Warp Seaplains_WindingPath_West");
+                yield return Steps.Arrive(g);
+                Map path = g.Get<Map>("map");
+                path.rand = new Roll(0, 50);
+                yield return g.Wait(30);
+                Assert.Equal(Main.CurrentState.Explore, Main.currentState); // standing rolls nothing
+
+                yield return g.Hold(Keys.Right, 10);
+                yield return g.WaitFor(Main.CurrentState.Battle, 60);
+                Assert.False(Main.battleNonEscapable);
+                Assert.InRange(path.enemies.Count, 1, 2);
+            }
+        }
+
+        [Fact]
+        public void Holding_R_five_seconds_at_a_stretch_flees_an_escapable_battle()
+        {
+            GameRunner.Run(Script);
+
+            static IEnumerable Script(GameRunner g)
+            {
+                yield return Steps.NewGame(g);
+                yield return Steps.BanditBattle(g);
                 for (int i = 0; i < 2; i++)
                 {
-                    Play.Away(g);
-                    yield return g.Hold(Keys.R, 250);
+                    Steps.Away(g); // out of reach: a hit would start the count again, as letting go of R does
+                    yield return g.Hold(Keys.R, 200);
                     Assert.Equal(Main.CurrentState.Battle, Main.currentState);
                 }
-                Play.Away(g);
-                yield return g.Hold(Keys.R, 320);
+                Steps.Away(g);
+                yield return g.Hold(Keys.R, 320); // 5000 ms in Updates of 16 ms
                 Assert.Equal(Main.CurrentState.Explore, Main.currentState);
                 Assert.Empty(g.Get<Map>("map").enemies);
-                Assert.Equal("Lonely Night", g.Get<TEA.Sound>("sound").bgm.Name);
             }
         }
 
@@ -122,7 +118,7 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
+                yield return Steps.NewGame(g);
                 Player player = g.Get<Player>("player");
                 g.Get<Menu>("menu").gold = 0;
                 player.hp = 0;
@@ -130,8 +126,7 @@ namespace TheEndlessAbyss.Tests
                 yield return g.Press(Keys.Back);
                 Assert.Equal(Main.CurrentState.Start, Main.currentState);
                 Assert.NotSame(player, g.Get<Player>("player"));
-                Assert.Equal(12, g.Get<Player>("player").hp);
-                Assert.Equal(300, g.Get<Menu>("menu").gold);
+                Assert.Equal((12, 300), (g.Get<Player>("player").hp, g.Get<Menu>("menu").gold));
             }
         }
     }

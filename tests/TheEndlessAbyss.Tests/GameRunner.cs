@@ -33,7 +33,7 @@ namespace TheEndlessAbyss.Tests
         public const int InputDelay = 20;
 
         public int Frame { get; private set; }
-        public bool ScriptFinished { get; private set; }
+        bool scriptFinished;
 
         readonly Stack<IEnumerator> script = new Stack<IEnumerator>();
         readonly int maxFrames;
@@ -48,8 +48,11 @@ namespace TheEndlessAbyss.Tests
             IsFixedTimeStep = false;
         }
 
-        /// <summary>Resets the statics the game starts from, runs the game until it quits and returns it.</summary>
-        public static GameRunner Run(Func<GameRunner, IEnumerable> script, int maxFrames = 3600)
+        /// <summary>
+        /// Resets the statics the game starts from and runs the game until it quits: after the script's end,
+        /// or, when <paramref name="gameQuits"/>, by itself before the script's end (which then fails the test).
+        /// </summary>
+        public static void Run(Func<GameRunner, IEnumerable> script, int maxFrames = 3600, bool gameQuits = false)
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Main.currentState = Main.CurrentState.Start;
@@ -65,7 +68,7 @@ namespace TheEndlessAbyss.Tests
                     {
                         ExceptionDispatchInfo.Throw(game.error);
                     }
-                    return game;
+                    Assert.True(game.scriptFinished != gameQuits, gameQuits ? "The script ended but the game did not quit" : "The game quit before the script ended");
                 }
             }
             finally
@@ -131,9 +134,9 @@ namespace TheEndlessAbyss.Tests
                     return;
                 }
             }
-            if (!ScriptFinished)
+            if (!scriptFinished)
             {
-                ScriptFinished = true;
+                scriptFinished = true;
                 Exit();
             }
         }
@@ -223,6 +226,17 @@ namespace TheEndlessAbyss.Tests
             .GetType("Microsoft.Xna.Framework.Input.KeyboardUtil")
             .GetField("_map", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
             .GroupBy(pair => pair.Value).ToDictionary(g => g.Key, g => g.First().Key);
+
+        /// <summary>Presses a key (an SDL key-down event) until <see cref="KeyUp"/>.</summary>
+        internal void KeyDown(Keys key)
+        {
+            PushKey(key, true);
+        }
+
+        internal void KeyUp(Keys key)
+        {
+            PushKey(key, false);
+        }
 
         static void PushKey(Keys key, bool down)
         {

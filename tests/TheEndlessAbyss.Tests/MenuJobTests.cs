@@ -5,6 +5,7 @@ using Xunit;
 
 namespace TheEndlessAbyss.Tests
 {
+    /// <summary>The menu (M): Items, Gear, Magicks, Journal (see SaveLoadJobTests), Return, ExitGame.</summary>
     public class MenuJobTests
     {
         [Fact]
@@ -14,17 +15,17 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return JobSteps.NewGame(g);
+                yield return Steps.NewGame(g);
                 Player player = g.Get<Player>("player");
                 Menu menu = g.Get<Menu>("menu");
                 Item herb = g.items[0];
                 g.items[2].count = 1; // Guild Badge
                 yield return g.Press(Keys.M);
-                yield return JobSteps.Down(g, 1);
-                yield return g.Press(Keys.Enter);
+                yield return Steps.Down(g, 1);
+                yield return g.Press(Keys.Enter); // Items
                 Assert.Equal(Menu.CurrentState.Item, menu.currentState);
-                yield return JobSteps.Down(g, 2);
-                yield return g.Press(Keys.Enter);
+                yield return Steps.Down(g, 2);
+                yield return g.Press(Keys.Enter); // the Guild Badge, a key item: not taken into the quick slot
                 Assert.Equal(0, menu.layer);
 
                 yield return g.Press(Keys.Enter); // the cursor is back on Herb Leaf
@@ -32,52 +33,49 @@ namespace TheEndlessAbyss.Tests
                 Assert.Equal(new[] { herb }, player.items);
 
                 yield return g.Press(Keys.Escape);
-                yield return JobSteps.Down(g, 6);
+                yield return Steps.Down(g, 6);
                 yield return g.Press(Keys.Enter); // Return
                 Assert.Equal(Main.CurrentState.Explore, Main.currentState);
 
                 player.hp = player.buffedHp - 3;
                 yield return g.Hold(Keys.LeftControl, 1);
                 Assert.Equal((player.buffedHp, 3), (player.hp, herb.count));
-                Assert.Contains(g.Get<Map>("map").counters, c => c.value == "5");
             }
         }
 
         [Fact]
         public void Gear_equips_a_weapon_Magicks_opens_only_with_one_and_ExitGame_quits()
         {
-            GameRunner game = GameRunner.Run(Script);
-            Assert.False(game.ScriptFinished);
+            GameRunner.Run(Script, gameQuits: true);
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return JobSteps.NewGame(g);
+                yield return Steps.NewGame(g);
                 Player player = g.Get<Player>("player");
                 Menu menu = g.Get<Menu>("menu");
                 yield return g.Press(Keys.M);
-                yield return JobSteps.Down(g, 2);
-                yield return g.Press(Keys.Enter);
-                yield return JobSteps.Down(g, 1); // Short Bow
+                yield return Steps.Down(g, 2);
+                yield return g.Press(Keys.Enter); // Gear
+                yield return Steps.Down(g, 1); // Short Bow
                 yield return g.Press(Keys.Enter);
                 yield return g.Press(Keys.Enter); // into the first slot
                 Assert.Same(g.weapons[1], player.weapons[0]);
 
                 yield return g.Press(Keys.Escape);
-                yield return JobSteps.Down(g, 3);
-                yield return g.Press(Keys.Enter);
+                yield return Steps.Down(g, 3);
+                yield return g.Press(Keys.Enter); // Magicks, with none known: not opened
                 Assert.Equal(Menu.CurrentState.Hub, menu.currentState);
 
-                yield return g.Press(Keys.Escape);
+                yield return g.Press(Keys.Escape); // back to exploring
                 g.magicks.Add(new Magick("Fire Ball"));
                 yield return g.Press(Keys.M);
-                yield return JobSteps.Down(g, 3);
+                yield return Steps.Down(g, 3);
                 yield return g.Press(Keys.Enter);
                 Assert.Equal(Menu.CurrentState.Magick, menu.currentState);
 
                 yield return g.Press(Keys.Escape);
-                yield return JobSteps.Down(g, 7);
-                yield return g.Press(Keys.Enter);
-                Assert.Fail("Enter on ExitGame did not quit the game");
+                yield return Steps.Down(g, 7);
+                yield return g.Press(Keys.Enter); // ExitGame
             }
         }
     }

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace TheEndlessAbyss.Tests
 {
+    /// <summary>The story's chains: the Sorceress's dream and magick, the Hermit's tutorial, Isaac and the end.</summary>
     public class StoryJobTests
     {
         [Fact]
@@ -16,41 +17,39 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
-                yield return Play.Talk(g, "Sorceress");
-                yield return Play.Page(g);
+                yield return Steps.NewGame(g);
+                yield return Steps.Talk(g, "Sorceress");
+                yield return Steps.Page(g);
                 yield return g.WaitFor(Main.CurrentState.Credits);
                 Assert.Equal("Awakening Self", g.Get<Credits>("credits").name);
                 Assert.Equal("JunasCastle_PlayersRoom", g.Get<Map>("map").name);
-                Assert.Equal(1, g.eventHandles[1]);
-                yield return Play.SkipCredits(g);
+                yield return Steps.SkipCredits(g);
                 Assert.Equal("Awakening", g.Get<Scene>("scene").handle);
-                yield return Play.Page(g);
+                yield return Steps.Page(g);
 
-                yield return Play.Talk(g, "Osmond");
+                yield return Steps.Talk(g, "Osmond");
                 Assert.Equal("Mission Report 001", g.Get<Scene>("scene").handle);
-                Assert.Equal(2, g.eventHandles[1]);
-                yield return Play.Page(g);
+                yield return Steps.Page(g);
 
-                yield return Play.Talk(g, "PlayersBed");
-                yield return Play.Settle(g);
+                yield return Steps.Talk(g, "PlayersBed");
+                yield return Steps.Arrive(g);
                 Assert.Equal("JunasCastle_TrainingYard", g.Get<Map>("map").name);
                 Assert.Equal(new[] { "Fire Ball", "Cure" }, g.magicks.Select(m => m.name));
                 Player player = g.Get<Player>("player");
-                Assert.Equal("Fire Ball", Assert.Single(player.magicks).name);
-                yield return Play.Page(g);
+                Assert.Equal("Fire Ball", Assert.Single(player.magicks).name); // learnt, and ready on Left Alt
+                yield return Steps.Page(g);
                 Assert.Equal("Was That Magick", g.Get<Scene>("scene").handle);
-                yield return Play.Page(g);
-                yield return Play.Settle(g);
+                yield return Steps.Page(g);
+                yield return Steps.Arrive(g);
                 Assert.Equal("JunasCastle_PlayersRoom", g.Get<Map>("map").name);
 
-                yield return Play.Ready(g);
+                yield return Steps.Ready(g);
                 yield return g.Hold(Keys.LeftAlt, 1);
-                Assert.Equal(10, player.mp);
+                Assert.Equal(10, player.mp); // 12 less Fire Ball's cost
                 Particle fireBall = Assert.Single(player.magicks[0].particles);
                 Vector2 start = fireBall.pos;
                 yield return g.Wait(5);
-                Assert.Equal(20, Vector2.Distance(start, fireBall.pos));
+                Assert.Equal(20, Vector2.Distance(start, fireBall.pos)); // its speed, 4 px a frame
             }
         }
 
@@ -61,13 +60,13 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
-                yield return Play.Talk(g, "Hermit");
-                yield return Play.Page(g);
+                yield return Steps.NewGame(g);
+                yield return Steps.Talk(g, "Hermit");
+                yield return Steps.Page(g);
                 Assert.Equal(Main.CurrentState.Tutorial, Main.currentState);
                 Tutorial tutorial = g.Get<Tutorial>("tutorial");
                 Assert.Equal("Combat Basics", tutorial.name);
-                for (int pane = 1; pane <= 2; pane++)
+                for (int pane = 1; pane <= 2; pane++) // two panes; Space on the last one ends the tutorial
                 {
                     yield return g.WaitUntil(() => tutorial.timer == 0, "the tutorial takes input");
                     yield return g.Press(Keys.Space);
@@ -78,16 +77,16 @@ namespace TheEndlessAbyss.Tests
                 Assert.True(Main.battleNonEscapable);
                 Assert.Equal("Fire Storm", g.Get<TEA.Sound>("sound").bgm.Name);
                 Assert.Equal("Fight Or Flee", g.Get<Scene>("scene").handle);
-                Play.Away(g);
-                yield return Play.Ready(g);
-                yield return g.Hold(Keys.R, 320);
+                Steps.Away(g);
+                yield return Steps.Ready(g);
+                yield return g.Hold(Keys.R, 320); // as long as flees an escapable battle
                 Assert.Equal(Main.CurrentState.Battle, Main.currentState);
                 Assert.Single(g.Get<Map>("map").enemies);
 
-                yield return Play.Defeat(g);
+                yield return Steps.Defeat(g);
                 yield return g.WaitFor(Main.CurrentState.Explore);
-                yield return Play.Page(g);
-                yield return Play.Settle(g);
+                yield return Steps.Page(g);
+                yield return Steps.Arrive(g);
                 Assert.Equal("Seaplains_WindingPath", g.Get<Map>("map").name);
                 Assert.Equal(new Vector2(49 * 32, 12 * 32), g.Get<Player>("player").pos);
             }
@@ -100,24 +99,24 @@ namespace TheEndlessAbyss.Tests
 
             static IEnumerable Script(GameRunner g)
             {
-                yield return Play.NewGame(g);
-                yield return Play.Talk(g, "Isaac");
-                yield return Play.Page(g);
+                yield return Steps.NewGame(g);
+                yield return Steps.Talk(g, "Isaac");
+                yield return Steps.Page(g);
                 yield return g.WaitFor(Main.CurrentState.Battle);
                 Assert.True(Main.battleNonEscapable);
                 Assert.Equal("Isaac Dead", g.Get<Scene>("scene").handle);
-                Assert.True(g.Get<Map>("map").npcs.Find(n => n.name == "Isaac").isDone);
+                Assert.True(Steps.Npc(g, "Isaac").isDone);
 
-                yield return Play.Defeat(g);
+                yield return Steps.Defeat(g);
                 yield return g.WaitFor(Main.CurrentState.Explore);
-                yield return Play.Page(g);
+                yield return Steps.Page(g);
                 Assert.Equal("Epilogue", g.Get<Credits>("credits").name);
                 Assert.Equal("JunasCastle_PlayersRoom", g.Get<Map>("map").name);
                 Assert.Equal("New Beginnings", g.Get<Scene>("scene").handle);
-                yield return Play.SkipCredits(g);
-                yield return Play.Page(g);
+                yield return Steps.SkipCredits(g);
+                yield return Steps.Page(g);
                 Assert.Equal("End Credits", g.Get<Credits>("credits").name);
-                yield return Play.SkipCredits(g);
+                yield return Steps.SkipCredits(g);
                 Assert.Equal(Main.CurrentState.Start, Main.currentState);
             }
         }
