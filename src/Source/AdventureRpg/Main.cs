@@ -188,6 +188,7 @@ namespace AdventureRpg
 
 			// Render Target Setup
 			target = new RenderTarget2D(graphics.GraphicsDevice, 640, 480);
+			lastScreen = new Texture2D(graphics.GraphicsDevice, 640, 480);
 
 			// Declare Storage Path
 			storagePath = "TEA";
@@ -4811,7 +4812,6 @@ namespace AdventureRpg
 			// Grab Screen For Transition
 			Color[] screen = new Color[640 * 480];
 			target.GetData<Color>(screen);
-			lastScreen = new Texture2D(graphics.GraphicsDevice, 640, 480);
 			lastScreen.SetData<Color>(screen);
 
 			transition.screen = lastScreen;
