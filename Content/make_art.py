@@ -42,17 +42,15 @@ def darker(color):
 
 # Characters: 32x32 frames, rows South, East, North, West, 4 frames each (128x128).
 # A figure on a clear background; a dark stripe shows which way it faces.
-def figure(path, color, size=1):
-    frame = 32 * size
+def figure(path, color):
     def pixel(x, y):
-        fx, fy, row = x % frame, y % frame, y // frame
-        if not box(fx, fy, 8 * size, 4 * size, 24 * size, 32 * size):
+        fx, fy, row = x % 32, y % 32, y // 32
+        if not box(fx, fy, 8, 4, 24, 32):
             return CLEAR
-        if row == 0 and fy < 12 * size or row == 2 and fy < 8 * size \
-                or row == 1 and fx >= 20 * size or row == 3 and fx < 12 * size:
+        if row == 0 and fy < 12 or row == 2 and fy < 8 or row == 1 and fx >= 20 or row == 3 and fx < 12:
             return darker(color)
         return color + (255,)
-    save(path, frame * 4, frame * 4, pixel)
+    save(path, 128, 128, pixel)
 
 
 # Weapons: idle frames 32x32 at x=0 on rows 0-3, swing frames 64x64 (4 each) on rows 2-5 (256x384).
