@@ -314,7 +314,7 @@ namespace AdventureRpg {
 
                                     if (scene.timer == 0) {
                                         foreach (Npc n1 in map.npcs) {
-                                            if (collision.Intersects(n1.collision)) {
+                                            if (!n1.isDone && collision.Intersects(n1.collision)) {
 
                                                 try {
                                                     if (n1.scenes[n1.scenePlace] != "") {
@@ -526,6 +526,17 @@ namespace AdventureRpg {
                                 if (w.stun != 0) { map.counters.Add(new Counter(Math.Abs(w.stun), e1.pos + new Vector2(16, 0), Color.Yellow)); }
 
                                 sound.PlaySfx(weapons[selectedWeapon].hitSound);
+
+                                if (e1.hp <= 0) {
+                                    xp += e1.xp;
+                                    gold += e1.goldReward;
+
+                                    map.counters.Add(new Counter("+" + e1.goldReward + " G", e1.pos + new Vector2(16, 0), new Color(255, 255, 0)));
+                                }
+
+                                if (xp >= neededXp) {
+                                    LevelUp(map, ref mainMagicks);
+                                }
                             }
                         }
                     }
@@ -919,7 +930,7 @@ namespace AdventureRpg {
             if (walkSpeed != 0) {
                 walkTimer += (int)walkSpeed;
             }
-            if (walkSpeed > 0) {
+            if (walkSpeed == 0) {
                 walkTimer++;
             }
 

@@ -28,6 +28,7 @@ namespace AdventureRpg
         public int secondsPlayed = 0;
         public int gold = 0;
         public int guildRank;
+        public bool saveFailed;
 
         public Menu.CurrentState currentState;
 
@@ -270,6 +271,7 @@ namespace AdventureRpg
                         if (pos[layer].Y == 5)
                         {
                             currentState = Menu.CurrentState.Save;
+                            saveFailed = false;
                             try
                             {
                                 system.LoadSaveFiles(ref container, deviceManager);
@@ -291,7 +293,7 @@ namespace AdventureRpg
 
                     if (currentState == Menu.CurrentState.Item && timer == 0)
                     {
-                        if (layer == 0 && timer == 0 && items[(int)pos[0].Y].unUsable == false)
+                        if (layer == 0 && timer == 0 && items.Count > 0 && items[(int)pos[0].Y].unUsable == false)
                         {
                             layer = 1;
                             timer = clickTime;
@@ -428,10 +430,11 @@ namespace AdventureRpg
                             system.SaveMapNpcData(map, ref container, deviceManager);
                             system.SaveGame((int)pos[layer].Y, map, player, items, weapons, magicks, quests, locations, this, ref container, deviceManager, sound, eventHandles);
                             system.LoadSaveFiles(ref container, deviceManager);
+                            saveFailed = false;
                         }
                         catch
                         {
-
+                            saveFailed = true;
                         }
                         sound.PlaySfx(Main.decisionSound);
                         timer = clickTime;
@@ -715,6 +718,10 @@ namespace AdventureRpg
                     }
                 }
                 window.DrawCursor(batch, new Rectangle(64, 32 + (64 * (int)pos[layer].Y), 32, 32));
+                if (saveFailed)
+                {
+                    font.Draw(batch, font.medium, "Save failed", new Vector2(416, 448));
+                }
             }            
         }
 

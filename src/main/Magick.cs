@@ -113,7 +113,7 @@ namespace AdventureRpg
                 particles.Add(new Particle(pos, currentAnimation, new Vector2(0, speed), castLife));
                 particles.Add(new Particle(pos, currentAnimation, new Vector2(0, -speed), castLife));
             }
-            if(fireType==4)
+            if(fireType==5)
             {
                 particles.Add(new Particle(pos, currentAnimation, new Vector2(speed, 0), castLife));
                 particles.Add(new Particle(pos, currentAnimation, new Vector2(-speed, 0), castLife));

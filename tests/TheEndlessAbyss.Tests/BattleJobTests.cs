@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using AdventureRpg;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -38,7 +39,7 @@ namespace TheEndlessAbyss.Tests
         }
 
         [Fact]
-        public void An_arrow_hurts_by_the_bow_s_attack_though_the_sword_is_taken_while_it_flies()
+        public void An_arrow_hurts_by_the_bow_s_attack_though_the_sword_is_taken_while_it_flies_and_its_kill_pays()
         {
             GameRunner.Run(Script);
 
@@ -59,6 +60,16 @@ namespace TheEndlessAbyss.Tests
                 wolf.pos = Assert.Single(player.weapons[1].particles).pos + new Vector2(40, 0);
                 yield return g.WaitUntil(() => wolf.hp < wolf.maxHp, "the arrow's hit", 10);
                 Assert.Equal(wolf.maxHp - 1, wolf.hp);
+
+                // An arrow's kill pays like the sword's.
+                wolf.hp = 1;
+                yield return g.WaitUntil(() => player.switchTimer == 0, "a switch");
+                yield return g.Hold(Keys.X, 1);
+                yield return g.WaitUntil(() => wolf.invincibleTimer == 0 && player.attackTimer == 0, "a shot");
+                yield return g.Hold(Keys.Space, 1);
+                wolf.pos = player.weapons[1].particles.Last().pos + new Vector2(40, 0);
+                yield return g.WaitUntil(() => wolf.hp == 0, "the killing arrow", 10);
+                Assert.Equal((24, 305, 2), (player.xp, g.Get<Menu>("menu").gold, player.level));
             }
         }
 

@@ -63,7 +63,7 @@ namespace TheEndlessAbyss.Tests
         }
 
         [Fact]
-        public void The_bandit_walks_his_path_four_tiles_east_and_back_while_James_stands()
+        public void The_bandit_walks_his_path_three_whole_tiles_east_and_back_while_James_stands()
         {
             GameRunner.Run(Script);
 
@@ -81,9 +81,9 @@ namespace TheEndlessAbyss.Tests
                     yield return null;
                 }
 
-                // Path "EEEEWWWW" at speed 1 from tile (19,6): one pixel a frame between x=624 and x=688.
+                // Path "EEEWWW" at speed 1 from tile (19,6): one pixel a frame, a tile (32 px) a letter, between x=624 and x=720.
                 Assert.All(path, p => Assert.Equal(224, p.Y));
-                Assert.Equal((624, 688), (path.Min(p => p.X), path.Max(p => p.X)));
+                Assert.Equal((624, 720), (path.Min(p => p.X), path.Max(p => p.X)));
                 Assert.All(path.Zip(path.Skip(1), (a, b) => b.X - a.X), step => Assert.InRange(step, -1, 1));
 
                 Assert.Equal(jamesAt, james.pos); // his path is "X"

@@ -9,7 +9,7 @@ namespace TheEndlessAbyss.Tests
     public class MenuJobTests
     {
         [Fact]
-        public void Items_puts_a_usable_item_in_the_quick_slot_and_Left_Ctrl_uses_it()
+        public void Items_puts_a_usable_item_in_the_quick_slot_and_Left_Ctrl_uses_it_and_an_empty_list_takes_Enter()
         {
             GameRunner.Run(Script);
 
@@ -40,6 +40,13 @@ namespace TheEndlessAbyss.Tests
                 player.hp = player.buffedHp - 3;
                 yield return g.Hold(Keys.LeftControl, 1);
                 Assert.Equal((player.buffedHp, 3), (player.hp, herb.count));
+
+                g.items.ForEach(i => i.count = 0); // every item used up
+                yield return g.Press(Keys.M);
+                yield return Steps.Down(g, 1);
+                yield return g.Press(Keys.Enter); // Items: an empty list
+                yield return g.Press(Keys.Enter);
+                Assert.Equal((Menu.CurrentState.Item, 0), (menu.currentState, menu.layer));
             }
         }
 

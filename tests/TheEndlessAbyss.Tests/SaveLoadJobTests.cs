@@ -12,7 +12,7 @@ namespace TheEndlessAbyss.Tests
     public class SaveLoadJobTests
     {
         [Fact]
-        public void Journal_saves_the_game_and_the_map_s_npc_progress_to_the_chosen_slot_and_lists_it_once()
+        public void Journal_saves_the_game_and_the_map_s_npc_progress_to_the_chosen_slot_and_lists_it_once_or_says_it_failed()
         {
             GameRunner.Run(Script);
 
@@ -37,6 +37,13 @@ namespace TheEndlessAbyss.Tests
                 yield return Steps.Down(g, 5);
                 yield return g.Press(Keys.Enter); // the Journal again: the same seven slots
                 Assert.Equal(7, system.saveFiles.Count);
+                Assert.False(g.Get<Menu>("menu").saveFailed);
+
+                Directory.CreateDirectory(Path.Combine(saves, "data_3.tea")); // a slot that can't be written
+                yield return Steps.Down(g, 3);
+                yield return g.Press(Keys.Enter);
+                Assert.True(g.Get<Menu>("menu").saveFailed);
+                Assert.Null(system.saveFiles[3].playerName);
             }
         }
     }

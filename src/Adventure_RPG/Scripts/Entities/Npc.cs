@@ -145,7 +145,7 @@ namespace AdventureRpg
                     if (path == 'E') { currentAnimation = "WalkEast"; pos.X += (int)walkSpeed; }
                     if (path == 'W') { currentAnimation = "WalkWest"; pos.X -= (int)walkSpeed; }
                     if (walkSpeed != 0) { walkTimer += (int)walkSpeed; }
-                    if (walkSpeed > 0) { walkTimer += 1; }
+                    if (walkSpeed == 0) { walkTimer += 1; }
                     if (walkTimer >= tileSize)
                     {
                         walkTimer = 0;
