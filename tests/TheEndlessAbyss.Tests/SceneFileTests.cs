@@ -9,7 +9,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>
-    /// Scene files (src/main/Scene.cs): Data/Scenes/NAME.tea holds "instant", the event switch, then six lines a
+    /// Scene files (src/AdventureRpg/Scene.cs): Data/Scenes/NAME.tea holds "instant", the event switch, then six lines a
     /// phase: x, y, header, three lines of text. A missing file gives an instant scene (see WarpTests).
     /// </summary>
     public class SceneFileTests
