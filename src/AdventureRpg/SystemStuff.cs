@@ -66,13 +66,13 @@ namespace AdventureRpg
             }
         }
 
-        public void SaveGame( int pos, Map map, Player player, List<Item> items, List<Weapon> weapons, List<Magick> magicks, List<Quest> quests, List<Location> locations, Menu menu, ref StorageContainer container, StorageDeviceManager deviceManager, Sound sound, int[] eventHandles )
+        public void SaveGame( int slot, Map map, Player player, List<Item> items, List<Weapon> weapons, List<Magick> magicks, List<Quest> quests, List<Location> locations, Menu menu, ref StorageContainer container, StorageDeviceManager deviceManager, Sound sound, int[] eventHandles )
         {
             using ( container = deviceManager.Device.OpenContainer( Main.storagePath ) )
             {
                 string dir = Path.Combine( container.Path, "SavedGames/" );
                 Directory.CreateDirectory( dir );
-                StreamWriter writer = new StreamWriter( dir + "data_" + pos + ".tea" );
+                StreamWriter writer = new StreamWriter( dir + "data_" + slot + ".tea" );
                 writer.WriteLine( menu.secondsPlayed );
                 writer.WriteLine( menu.minutesPlayed );
                 writer.WriteLine( menu.hoursPlayed );            
@@ -104,18 +104,18 @@ namespace AdventureRpg
                 writer.WriteLine( line );
                
                 line = "";
-                foreach ( Quest quest1 in quests )
+                foreach ( Quest quest in quests )
                 {
-                    line = line + quest1.name + "#";
+                    line = line + quest.name + "#";
                 }
                 if ( line.Length > 0 )
                     line = line.Substring( 0, line.Length - 1 );
                 writer.WriteLine( line );
                 
                 line = "";
-                foreach ( Quest quest1 in quests )
+                foreach ( Quest quest in quests )
                 {
-                    line = line + quest1.isDone + "#";
+                    line = line + quest.isDone + "#";
                 }
                 if ( line.Length > 0 )
                     line = line.Substring( 0, line.Length - 1 );
@@ -163,9 +163,9 @@ namespace AdventureRpg
                 writer.WriteLine( map.name );
                 writer.WriteLine( map.hasEncounters );
                 line = "";
-                foreach ( Npc npc1 in map.npcs )
+                foreach ( Npc npc in map.npcs )
                 {
-                    line = line + npc1.scenePlace + "#";
+                    line = line + npc.scenePlace + "#";
                 }
                 if ( line.Length > 0 )
                     line = line.Substring( 0, line.Length - 1 );
@@ -204,16 +204,16 @@ namespace AdventureRpg
                 container.Dispose( );
             }
 
-            PermSaveMapNpcData( pos, ref container, deviceManager );
+            PermSaveMapNpcData( slot, ref container, deviceManager );
         }
 
-        public void LoadGame( int pos, Map map, ref Player player, List<Item> items, ref List<Weapon> weapons, ref List<Magick> magicks, ref List<Quest> quests, ref List<Location> locations, Menu menu, ref StorageContainer container, StorageDeviceManager deviceManager, Sound sound, ref int[] eventHandles )
+        public void LoadGame( int slot, Map map, ref Player player, List<Item> items, ref List<Weapon> weapons, ref List<Magick> magicks, ref List<Quest> quests, ref List<Location> locations, Menu menu, ref StorageContainer container, StorageDeviceManager deviceManager, Sound sound, ref int[] eventHandles )
         {
             using ( container = deviceManager.Device.OpenContainer( Main.storagePath ) )
             {
                 string dir = Path.Combine( container.Path, "SavedGames/" );
                 Directory.CreateDirectory( dir );
-                StreamReader reader = new StreamReader( dir + "data_" + pos + ".tea" );
+                StreamReader reader = new StreamReader( dir + "data_" + slot + ".tea" );
                 menu.secondsPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
                 menu.minutesPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
                 menu.hoursPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
@@ -352,7 +352,7 @@ namespace AdventureRpg
                 
                 container.Dispose( );
             }
-            PermLoadMapNpcData( pos, ref container, deviceManager );
+            PermLoadMapNpcData( slot, ref container, deviceManager );
         }
 
         public void SaveMapNpcData( Map map, ref StorageContainer container, StorageDeviceManager deviceManager )
@@ -363,9 +363,9 @@ namespace AdventureRpg
                 Directory.CreateDirectory( dir );
                 StreamWriter writer = new StreamWriter( dir + map.name + ".tea" );
                 String line = "";
-                foreach ( Npc npc1 in map.npcs )
+                foreach ( Npc npc in map.npcs )
                 {
-                    line = line + npc1.scenePlace + "#";
+                    line = line + npc.scenePlace + "#";
                 }
                 if ( line.Length > 0 )
                     line = line.Substring( 0, line.Length - 1 );
@@ -384,11 +384,11 @@ namespace AdventureRpg
                 StreamReader reader = new StreamReader( dir + map.name + ".tea" );
                 String[] split = reader.ReadLine().Split('#');
                 int count = 0;
-                foreach (Npc npc1 in map.npcs)
+                foreach (Npc npc in map.npcs)
                 {
                     try
                     {
-                        npc1.scenePlace = int.Parse(split[count], CultureInfo.InvariantCulture);
+                        npc.scenePlace = int.Parse(split[count], CultureInfo.InvariantCulture);
                     }
                     catch { }
                     ++count;
@@ -415,17 +415,17 @@ namespace AdventureRpg
         {
             using ( container = deviceManager.Device.OpenContainer( Main.storagePath ) )
             {
-                string dirNew = Path.Combine( container.Path, "SavedGames/MapData/Maps_" + slot + "/" );
-                string dirOld = Path.Combine( container.Path, "SavedGames/MapData/Current/" );
-                if ( Directory.Exists( dirNew ) )
+                string slotDir = Path.Combine( container.Path, "SavedGames/MapData/Maps_" + slot + "/" );
+                string currentDir = Path.Combine( container.Path, "SavedGames/MapData/Current/" );
+                if ( Directory.Exists( slotDir ) )
                 {
-                    Directory.Delete( dirNew, true );
+                    Directory.Delete( slotDir, true );
                 }
-                Directory.CreateDirectory( dirNew );
-                String[] listOfFiles = Directory.GetFiles( dirOld );
+                Directory.CreateDirectory( slotDir );
+                String[] listOfFiles = Directory.GetFiles( currentDir );
                 foreach ( String file in listOfFiles )
                 {
-                    File.Copy( file, dirNew + file.Substring( file.LastIndexOf( '/' ) + 1 ) );
+                    File.Copy( file, slotDir + file.Substring( file.LastIndexOf( '/' ) + 1 ) );
                 }
                 container.Dispose( );
             }
@@ -435,17 +435,17 @@ namespace AdventureRpg
         {
             using ( container = deviceManager.Device.OpenContainer( Main.storagePath ) )
             {
-                string dirNew = Path.Combine( container.Path, "SavedGames/MapData/Maps_" + slot + "/" );
-                string dirOld = Path.Combine( container.Path, "SavedGames/MapData/Current/" );
-                if ( Directory.Exists( dirOld ) )
+                string slotDir = Path.Combine( container.Path, "SavedGames/MapData/Maps_" + slot + "/" );
+                string currentDir = Path.Combine( container.Path, "SavedGames/MapData/Current/" );
+                if ( Directory.Exists( currentDir ) )
                 {
-                    Directory.Delete( dirOld, true );
+                    Directory.Delete( currentDir, true );
                 }
-                Directory.CreateDirectory( dirOld );
-                String[] listOfFiles = Directory.GetFiles( dirNew );
+                Directory.CreateDirectory( currentDir );
+                String[] listOfFiles = Directory.GetFiles( slotDir );
                 foreach ( String file in listOfFiles )
                 {
-                    File.Copy( file, dirOld + file.Substring( file.LastIndexOf( '/' ) + 1 ) );
+                    File.Copy( file, currentDir + file.Substring( file.LastIndexOf( '/' ) + 1 ) );
                 }
                 container.Dispose( );
             }

@@ -21,7 +21,7 @@ namespace TEA
         public string[] quest_handles;
         public List<Quest> quests;
 
-        public int sell_type;//0=items,1=equips
+        public int sell_type;//0=items,1=equips,2=quests
 
         public Vector2 pos;
 
@@ -71,16 +71,16 @@ namespace TEA
             {
                 quests.Add(new Quest(str));
 
-                bool yea = false;
+                bool exists = false;
 
                 foreach (Quest q in main_quests)
                 {
                     if (q.name == str)
                     {
-                        yea = true;
+                        exists = true;
                     }
                 }
-                if (!yea)
+                if (!exists)
                     main_quests.Add(new DorroTia.Quest(str));
             }
         }
@@ -250,7 +250,7 @@ namespace TEA
                                         main_quests = Complete(quests[(int)this.pos.Y].name, (int)this.pos.Y, main_quests, menu);
                                         main_items = ResolveItems(quests[(int)this.pos.Y].itemRequired, quests[(int)this.pos.Y], (int)this.pos.Y, main_items, main_equips, item_handler, quests[(int)this.pos.Y].numRequired);
 
-                                        sound.PlaySfx("decision");
+                                        sound.PlaySfx(AdventureRpg.Main.decisionSound);
                                         this.timer = 250;
                                     }
                                 }
@@ -267,44 +267,44 @@ namespace TEA
             //show buy items + info
             //show sell items + info
 
-            int top_item = 0;
+            int page = 0;
 
-            Color itemcolor = new Color((byte)100, (byte)100, (byte)100);
+            Color itemcolor = new Color(100, 100, 100);
 
             if (this.pos.Y > 10)
             {
-                top_item = 1;
+                page = 1;
             }
             if (this.pos.Y > 21)
             {
-                top_item = 2;
+                page = 2;
             }
             if (this.pos.Y > 32)
             {
-                top_item = 3;
+                page = 3;
             }
             if (this.pos.Y > 43)
             {
-                top_item = 4;
+                page = 4;
             }
             if (this.pos.Y > 54)
             {
-                top_item = 5;
+                page = 5;
             }
             if (this.pos.Y > 65)
             {
-                top_item = 6;
+                page = 6;
             }
             if (this.pos.Y > 76)
             {
-                top_item = 7;
+                page = 7;
             }
             if (this.pos.Y > 87)
             {
-                top_item = 8;
+                page = 8;
             }
 
-            int x = 11 * top_item;
+            int x = 11 * page;
 
             if (sell_type == 0)
             {
@@ -323,11 +323,11 @@ namespace TEA
                     {
                         if (i < items.Count)
                         {
-                            font.Draw(batch, font.medium, this.items[i].name, new Vector2(64, 96 + 32 * (i- 11*top_item)));
+                            font.Draw(batch, font.medium, this.items[i].name, new Vector2(64, 96 + 32 * (i- 11*page)));
                             List<Item> temp = main_items.FindAll(i1 => { return i1.name == this.items[i].name; });
-                            font.Draw(batch, font.medium, "Owned: " + temp[0].count, new Vector2(288, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, "Owned: " + temp[0].count, new Vector2(288, 96 + 32 * (i - 11 * page)));
                             //cost
-                            font.Draw(batch, font.medium, "Price: " + this.items[i].price_buy, new Vector2(480, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, "Price: " + this.items[i].price_buy, new Vector2(480, 96 + 32 * (i - 11 * page)));
                         }
                     }
                 }
@@ -353,10 +353,10 @@ namespace TEA
                     {
                         if (i < main_items.Count)
                         {
-                            font.Draw(batch, font.medium, main_items[i].name, new Vector2(64, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, main_items[i].name, new Vector2(64, 96 + 32 * (i - 11 * page)));
                             List<Item> temp = main_items.FindAll(i1 => { return i1.name == main_items[i].name; });
-                            font.Draw(batch, font.medium, "Owned: " + temp[0].count, new Vector2(288, 96 + 32 * (i - 11 * top_item)));
-                            font.Draw(batch, font.medium, "Price: " + main_items[i].price_sell, new Vector2(480, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, "Owned: " + temp[0].count, new Vector2(288, 96 + 32 * (i - 11 * page)));
+                            font.Draw(batch, font.medium, "Price: " + main_items[i].price_sell, new Vector2(480, 96 + 32 * (i - 11 * page)));
                         }
                     }
                 }
@@ -375,10 +375,10 @@ namespace TEA
                     {
                         if (i < equips.Count)
                         {
-                            font.Draw(batch, font.medium, this.equips[i].name, new Vector2(32, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, this.equips[i].name, new Vector2(32, 96 + 32 * (i - 11 * page)));
                             List<Weapon> temp = main_equips.FindAll(i1 => { return i1.name == this.equips[i].name; });
                             //cost
-                            font.Draw(batch, font.medium, "Price: " + this.equips[i].price_buy, new Vector2(480, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, "Price: " + this.equips[i].price_buy, new Vector2(480, 96 + 32 * (i - 11 * page)));
                         }
                     }
                 }
@@ -395,7 +395,7 @@ namespace TEA
                     {
                         if (i < main_equips.Count)
                         {
-                            font.Draw(batch, font.medium, main_equips[i].name, new Vector2(32, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.medium, main_equips[i].name, new Vector2(32, 96 + 32 * (i - 11 * page)));
                             List<Weapon> temp = main_equips.FindAll(i1 => { return i1.name == main_equips[i].name; });
                         }
                     }
@@ -416,38 +416,38 @@ namespace TEA
                 {
                     if (i < quests.Count)
                     {
-                        font.Draw(batch, font.small, this.quests[i].name, new Vector2(64, 96 + 32 * (i - 11 * top_item)));
+                        font.Draw(batch, font.small, this.quests[i].name, new Vector2(64, 96 + 32 * (i - 11 * page)));
 
                         if (!this.quests[i].isDone)
                         {
-                            font.Draw(batch, font.small, "In Prg", new Vector2(224, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.small, "In Prg", new Vector2(224, 96 + 32 * (i - 11 * page)));
                         }
 
                         if (quests[i].isDone)
                         {
                             if (quests[i].repeatable)
                             {
-                                font.Draw(batch, font.small, "Fin", new Vector2(224, 96 + 32 * (i - 11 * top_item)));
+                                font.Draw(batch, font.small, "Fin", new Vector2(224, 96 + 32 * (i - 11 * page)));
                             }
                             else
                             {
-                                font.DrawGray(batch, font.small, "Fin", new Vector2(224, 96 + 32 * (i - 11 * top_item)));
+                                font.DrawGray(batch, font.small, "Fin", new Vector2(224, 96 + 32 * (i - 11 * page)));
                             }
                         }
 
-                        font.Draw(batch, font.small, this.quests[i].itemRequired + "x" + this.quests[i].numRequired, new Vector2(320, 96 + 32 * (i - 11 * top_item)));
+                        font.Draw(batch, font.small, this.quests[i].itemRequired + "x" + this.quests[i].numRequired, new Vector2(320, 96 + 32 * (i - 11 * page)));
 
                         if (this.quests[i].rewardItem != null && this.quests[i].rewardItem != "")
                         {
-                            font.Draw(batch, font.small, this.quests[i].rewardItem + "x" + this.quests[i].rewardQuantity, new Vector2(480, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.small, this.quests[i].rewardItem + "x" + this.quests[i].rewardQuantity, new Vector2(480, 96 + 32 * (i - 11 * page)));
                         }
                         else if (this.quests[i].rewardEquip != null && this.quests[i].rewardEquip != "")
                         {
-                            font.Draw(batch, font.small, this.quests[i].rewardEquip ?? "", new Vector2(480, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.small, this.quests[i].rewardEquip ?? "", new Vector2(480, 96 + 32 * (i - 11 * page)));
                         }
                         else
                         {
-                            font.Draw(batch, font.small, this.quests[i].rewardGold +" G.", new Vector2(480, 96 + 32 * (i - 11 * top_item)));
+                            font.Draw(batch, font.small, this.quests[i].rewardGold +" G.", new Vector2(480, 96 + 32 * (i - 11 * page)));
                         }
                     }
                 }
@@ -455,29 +455,29 @@ namespace TEA
             window.DrawCursor(batch, new Rectangle(30, (int)(80 + 32 * this.pos.Y - 32*11 * (int)(this.pos.Y/11)), 32,32));
         }
 
-        public List<Item> Buy( string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gems)
+        public List<Item> Buy( string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gold)
         {
             handler.Add(item_name, 1, main_items);
-            gems -= this.items[x].price_buy;
+            gold -= this.items[x].price_buy;
 
             return main_items;
         }
-        public List<Item> Sell( string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gems)
+        public List<Item> Sell( string item_name, int x, List<Item> main_items, Item_Handler handler, ref int gold)
         {
             main_items[x].count--;
-            gems += main_items[x].price_sell;
+            gold += main_items[x].price_sell;
 
             return main_items;
         }
-        public List<Weapon> Buy(string item_name, int x, List<Weapon> main_items, ref int gems)
+        public List<Weapon> Buy(string item_name, int x, List<Weapon> main_items, ref int gold)
         {
-            gems -= this.equips[x].price_buy;
+            gold -= this.equips[x].price_buy;
 
             return main_items;
         }
-        public List<Weapon> Sell(string item_name, int x, List<Weapon> main_items, ref int gems)
+        public List<Weapon> Sell(string item_name, int x, List<Weapon> main_items, ref int gold)
         {
-            gems += main_items[x].price_sell;
+            gold += main_items[x].price_sell;
 
             return main_items;
         }
