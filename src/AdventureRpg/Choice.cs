@@ -10,9 +10,9 @@ namespace AdventureRpg
         public int choiceMade;
         public int currentChoice;
 
-        public Choice(Vector2 position, string head, string c1, string c2, string c3, int numChoices)
+        public Choice(Vector2 position, string handle, string c1, string c2, string c3, int numChoices)
         {
-            this.handle = head;
+            this.handle = handle;
             this.text_1.Add(c1);
             this.text_2.Add(c2);
             this.text_3.Add(c3);
@@ -75,7 +75,7 @@ namespace AdventureRpg
             font.Draw(batch, font.medium, this.text_1[this.phase] ?? "", new Vector2(this.pos[this.phase].X + 96, this.pos[this.phase].Y - 8 + 32));
             font.Draw(batch, font.medium, this.text_2[this.phase] ?? "", new Vector2(this.pos[this.phase].X + 96, this.pos[this.phase].Y - 8 + 64));
             font.Draw(batch, font.medium, this.text_3[this.phase] ?? "", new Vector2(this.pos[this.phase].X + 96, this.pos[this.phase].Y - 8 + 96));
-            window.DrawCursor(batch, new Rectangle((int)this.pos[this.phase].X + 64, (int)this.pos[this.phase].Y - 8 + 32 + (32 * this.currentChoice), (32), 32));
+            window.DrawCursor(batch, new Rectangle((int)this.pos[this.phase].X + 64, (int)this.pos[this.phase].Y - 8 + 32 + (32 * this.currentChoice), 32, 32));
         }
     }
 }

@@ -20,35 +20,35 @@ namespace AdventureRpg
 
         public Explosion(int explosionType, String currentAnimation, Vector2 pos)
         {
-            Vector2 yCorrection = Vector2.Zero;
-            if(currentAnimation.Contains("South")) { yCorrection = new Vector2(0,16); }
-            if(currentAnimation.Contains("East")) { yCorrection = new Vector2(16,0); }
-            if(currentAnimation.Contains("West")) { yCorrection = new Vector2(0,0); }
-            if(currentAnimation.Contains("North")) { yCorrection = new Vector2(0,0); }
+            Vector2 offset = Vector2.Zero;
+            if(currentAnimation.Contains("South")) { offset = new Vector2(0,16); }
+            if(currentAnimation.Contains("East")) { offset = new Vector2(16,0); }
+            if(currentAnimation.Contains("West")) { offset = new Vector2(0,0); }
+            if(currentAnimation.Contains("North")) { offset = new Vector2(0,0); }
             if (explosionType == 0) 
             { 
-                particles.Add(new Particle(pos + yCorrection, new Vector2(0, 0), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(0, 0), 50));
             }
             if (explosionType == 1)
             {
-                particles.Add(new Particle(pos + yCorrection, new Vector2(1, 0), 50));
-                particles.Add(new Particle(pos + yCorrection, new Vector2(-1, 0), 50));
-                particles.Add(new Particle(pos + yCorrection, new Vector2(0, 1), 50));
-                particles.Add(new Particle(pos + yCorrection, new Vector2(0, -1), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(1, 0), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(-1, 0), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(0, 1), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(0, -1), 50));
             }
             if (explosionType == 2)
             {
-                particles.Add(new Particle(pos + yCorrection, new Vector2(1, 1), 50));
-                particles.Add(new Particle(pos + yCorrection, new Vector2(-1, -1), 50));
-                particles.Add(new Particle(pos + yCorrection, new Vector2(-1, 1), 50));
-                particles.Add(new Particle(pos + yCorrection, new Vector2(1, -1), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(1, 1), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(-1, -1), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(-1, 1), 50));
+                particles.Add(new Particle(pos + offset, new Vector2(1, -1), 50));
             }
             if (explosionType == 3)
             {
-                particles.Add(new Particle(pos + yCorrection + new Vector2(-16, 0), new Vector2(0, -1), 50));
-                particles.Add(new Particle(pos + yCorrection + new Vector2(-8, 0), new Vector2(0, -1), 50));
-                particles.Add(new Particle(pos + yCorrection + new Vector2(0, 0), new Vector2(0, -1), 50));
-                particles.Add(new Particle(pos + yCorrection + new Vector2(8, 0), new Vector2(0, -1), 50));
+                particles.Add(new Particle(pos + offset + new Vector2(-16, 0), new Vector2(0, -1), 50));
+                particles.Add(new Particle(pos + offset + new Vector2(-8, 0), new Vector2(0, -1), 50));
+                particles.Add(new Particle(pos + offset + new Vector2(0, 0), new Vector2(0, -1), 50));
+                particles.Add(new Particle(pos + offset + new Vector2(8, 0), new Vector2(0, -1), 50));
             }
         }
 

@@ -65,7 +65,7 @@ namespace AdventureRpg
                 }
             }
 
-            //changes the menu layerition
+            //changes the menu position
             if (timer == 0)
             {
                 if (kbState.IsKeyDown(Keys.Up) || gpState.ThumbSticks.Left.Y > 0.5f)

@@ -159,7 +159,7 @@ namespace AdventureRpg
             batch.Draw(tex,
             new Vector2(320 + (int)this.pos.X - (int)camera.pos.X,
                 240 + (int)this.pos.Y - (int)camera.pos.Y - this.animation.result.Height/2),
-            new Rectangle?(this.animation.result),
+            this.animation.result,
             Color.White,
             this.rot,
             new Vector2(this.animation.result.Width / 2, this.animation.result.Height / 2),

@@ -67,9 +67,7 @@ namespace AdventureRpg
                 {
                     instant=1;
                     event_handle_switch=0;
-                    int xPos=0;
-                    int yPos=0;
-                    pos.Add(new Vector2(xPos, yPos));
+                    pos.Add(new Vector2(0, 0));
                     header.Add("");
                     text_1.Add("");
                     text_2.Add("");

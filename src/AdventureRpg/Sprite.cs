@@ -29,7 +29,7 @@ namespace AdventureRpg
         public float walkSpeed;
         public float buffedSpeed;
         public string walkPath;//the path it is walking currently
-        public int walkTimer;//speed at which it is walkign
+        public int walkTimer;//distance walked into the current tile
         public int walkPlace;//the place on th wlkpath it is on
 
         // Stats

@@ -47,7 +47,7 @@ namespace AdventureRpg
             if(tran==1)
             {
                 tranType=TranType.FadeIn;
-                this.screenAlpha=255;
+                this.screenAlpha=maxTran;
                 this.color=col;
                 screenTexPath="System/Pane";
             }

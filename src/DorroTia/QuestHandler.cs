@@ -8,10 +8,8 @@ namespace DorroTia
     {
         public void Save(List<Quest> quests, int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
         {
-            using (StorageContainer container1 = deviceManager.Device.OpenContainer(AdventureRpg.Main.storagePath))
+            using (container = deviceManager.Device.OpenContainer(AdventureRpg.Main.storagePath))
             {
-                container = container1;
-
                 string saveGameDirectory = Path.Combine(container.Path, "Data/SavedGames/");
                 Directory.CreateDirectory(saveGameDirectory);
 
@@ -28,25 +26,23 @@ namespace DorroTia
         }
         public List<Quest> Load(int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
         {
-            List<Quest> rtnList = new List<Quest>();
-            using (StorageContainer container1 = deviceManager.Device.OpenContainer(AdventureRpg.Main.storagePath))
+            List<Quest> quests = new List<Quest>();
+            using (container = deviceManager.Device.OpenContainer(AdventureRpg.Main.storagePath))
             {
-                container = container1;
-
                 string saveGameDirectory = Path.Combine(container.Path, "Data/SavedGames/");
                 Directory.CreateDirectory(saveGameDirectory);
 
                 StreamReader reader = new StreamReader(saveGameDirectory + "Quests_" + slot + ".tea");
                 while (!reader.EndOfStream)
                 {
-                    rtnList.Add(new Quest(reader.ReadLine()));
-                    rtnList[rtnList.Count - 1].isDone = bool.Parse(reader.ReadLine());
+                    quests.Add(new Quest(reader.ReadLine()));
+                    quests[quests.Count - 1].isDone = bool.Parse(reader.ReadLine());
                 }
                 reader.Close();
 
                 container.Dispose();
 
-                return rtnList;
+                return quests;
             }
         }
     }

@@ -89,12 +89,12 @@ namespace TEA
             try
             {
                 // Get the path of the save game.
-                string filename=Path.Combine(container.Path, "Data/SavedGames/");
+                string saveGameDirectory=Path.Combine(container.Path, "Data/SavedGames/");
 
                 // Create the data directory if it doesn't exist.
-                Directory.CreateDirectory(filename);
+                Directory.CreateDirectory(saveGameDirectory);
 
-                StreamWriter writer=new StreamWriter(filename+"Items_"+slot+".tea");
+                StreamWriter writer=new StreamWriter(saveGameDirectory+"Items_"+slot+".tea");
                 foreach(Item item in items)
                 {
                     writer.WriteLine(item.name);
@@ -121,15 +121,15 @@ namespace TEA
 			try
 			{
 	            // Get the path of the save game.
-	            string filename=Path.Combine(container.Path, "Data/SavedGames/");
+	            string saveGameDirectory=Path.Combine(container.Path, "Data/SavedGames/");
 	
 	            // Create the data directory if it doesn't exist.
-	            Directory.CreateDirectory(filename);
+	            Directory.CreateDirectory(saveGameDirectory);
 	
 	            // If the file exists,
-	            if(File.Exists(filename+"Items_"+slot+".tea"))
+	            if(File.Exists(saveGameDirectory+"Items_"+slot+".tea"))
 	            {
-	                StreamReader reader=new StreamReader(filename+"Items_"+slot+".tea");
+	                StreamReader reader=new StreamReader(saveGameDirectory+"Items_"+slot+".tea");
 	                while(!reader.EndOfStream)
 	                {
 	                    Add(reader.ReadLine(), int.Parse(reader.ReadLine(), System.Globalization.CultureInfo.InvariantCulture), items);

@@ -66,11 +66,11 @@ namespace TEA
         }
 
 
-        public void PlayBGSound(string song_name)
+        public void PlayBGSound(string cue_name)
         {
             StopBGSound();
 
-            bgs = sound_bank.GetCue(song_name);
+            bgs = sound_bank.GetCue(cue_name);
 
             bgs.Play();
         }
@@ -88,9 +88,9 @@ namespace TEA
             }
         }
 
-        public void PlaySfx(string song_name)
+        public void PlaySfx(string cue_name)
         {
-            this.sfx.Add(this.sound_bank.GetCue(song_name));
+            this.sfx.Add(this.sound_bank.GetCue(cue_name));
             sfx[sfx.Count-1].Play();
         }
 
