@@ -105,47 +105,47 @@ namespace AdventureRpg
         public Enemy(string filename)
         {
             StreamReader reader = new StreamReader("Data/Database/Enemies.txt");
-            string[] p0 = reader.ReadLine().Split(new char[] { '\t' });
-            while (p0[0] != filename)
+            string[] currentLine = reader.ReadLine().Split(new char[] { '\t' });
+            while (currentLine[0] != filename)
             {
-                p0 = reader.ReadLine().Split(new char[] { '\t' });
+                currentLine = reader.ReadLine().Split(new char[] { '\t' });
             }
             reader.Close();
-            this.name = p0[0];
+            this.name = currentLine[0];
             sense = 600;
-            texPath = p0[1];
+            texPath = currentLine[1];
 
 
             behavior = Enemy.Behavior.Normal;
 
-            walkSpeed = float.Parse(p0[2], CultureInfo.InvariantCulture);
-            maxHp = int.Parse(p0[3], CultureInfo.InvariantCulture);
+            walkSpeed = float.Parse(currentLine[2], CultureInfo.InvariantCulture);
+            maxHp = int.Parse(currentLine[3], CultureInfo.InvariantCulture);
             maxHp = (int)(maxHp * Main.difficulty);
             hp = maxHp;
-            maxMp = int.Parse(p0[4], CultureInfo.InvariantCulture);
+            maxMp = int.Parse(currentLine[4], CultureInfo.InvariantCulture);
             mp = maxMp;
             weapons = new Weapon[1];
-            weapons[0] = new Weapon(p0[5]);
+            weapons[0] = new Weapon(currentLine[5]);
             appearRate = 50;
-            maxBravery = int.Parse(p0[6], CultureInfo.InvariantCulture);
+            maxBravery = int.Parse(currentLine[6], CultureInfo.InvariantCulture);
             bravery = maxBravery;
-            maxStunResist = int.Parse(p0[7], CultureInfo.InvariantCulture);
+            maxStunResist = int.Parse(currentLine[7], CultureInfo.InvariantCulture);
             stunResist = maxStunResist;
             stunRate = 7500;
 
-            Vector2 scaling = new Vector2(int.Parse(p0[8], CultureInfo.InvariantCulture), int.Parse(p0[9], CultureInfo.InvariantCulture));
-            xp = int.Parse(p0[10]);
+            Vector2 scaling = new Vector2(int.Parse(currentLine[8], CultureInfo.InvariantCulture), int.Parse(currentLine[9], CultureInfo.InvariantCulture));
+            xp = int.Parse(currentLine[10]);
             xp = (int)(xp / Main.difficulty);
 
-            numSpawns = int.Parse(p0[11], CultureInfo.InvariantCulture);
+            numSpawns = int.Parse(currentLine[11], CultureInfo.InvariantCulture);
             if (numSpawns > 0)
             {
                 spawner = true;
             }
-            enemySpawn = p0[12];
+            enemySpawn = currentLine[12];
 
-            string[] sp = p0[13].Split(new char[] { '#' });
-            foreach (string s in sp)
+            string[] magickNames = currentLine[13].Split(new char[] { '#' });
+            foreach (string s in magickNames)
             {
                 if (s != "")
                 {
@@ -160,8 +160,8 @@ namespace AdventureRpg
             {
                 behavior = Enemy.Behavior.Normal;
             }
-            goldReward = int.Parse(p0[14], CultureInfo.InvariantCulture);
-            itemReward = p0[15].Split(new char[] { '#' });
+            goldReward = int.Parse(currentLine[14], CultureInfo.InvariantCulture);
+            itemReward = currentLine[15].Split(new char[] { '#' });
 
 
             animations = new Dictionary<string, Animation>();
@@ -512,7 +512,7 @@ namespace AdventureRpg
 
             if (spawner && map.enemies.Count == 1)
             {
-                int randChance = map.rand.Next((3) * 60);
+                int randChance = map.rand.Next(3 * 60);
                 if (randChance == 0)
                 {
                     for(int i = 0; i < numSpawns; i++)
@@ -534,9 +534,9 @@ namespace AdventureRpg
             if (this.pos.X >= map.size.X - this.animations[currentAnimation].result.Width / 2) { this.pos.X = map.size.X - this.animations[currentAnimation].result.Width / 2; }
             if (this.pos.Y >= map.size.Y) { this.pos.Y = map.size.Y; }
 
-            this.collision = new Rectangle((int)this.pos.X - (int)this.animations[currentAnimation].result.Width / 2,
-                (int)this.pos.Y - (int)this.animations[currentAnimation].result.Height,
-                (int)this.animations[currentAnimation].result.Width, (int)this.animations[currentAnimation].result.Height);
+            this.collision = new Rectangle((int)this.pos.X - this.animations[currentAnimation].result.Width / 2,
+                (int)this.pos.Y - this.animations[currentAnimation].result.Height,
+                this.animations[currentAnimation].result.Width, this.animations[currentAnimation].result.Height);
 
             foreach (Tile tile in map.tiles)
             {
@@ -582,8 +582,8 @@ namespace AdventureRpg
             else
             {
                 batch.Draw(this.tex, new Rectangle(320 + (int)pos.X - (int)camera.pos.X, 240 + (int)pos.Y - (int)camera.pos.Y,
-                    appearSize, (int)animations[currentAnimation].result.Height), animations[currentAnimation].result, 
-                    flashColor, 0f, new Vector2(appearSize / 2, (int)animations[currentAnimation].result.Height), SpriteEffects.None, 1/this.pos.Y);
+                    appearSize, animations[currentAnimation].result.Height), animations[currentAnimation].result, 
+                    flashColor, 0f, new Vector2(appearSize / 2, animations[currentAnimation].result.Height), SpriteEffects.None, 1/this.pos.Y);
             }
             if (weapons[0].currentAnimation.Contains("South") && !weapons[0].currentAnimation.Contains("Swing") || weapons[0].currentAnimation.Contains("SwingEast") || weapons[0].currentAnimation.Contains("SwingNorth"))
             {

@@ -237,7 +237,7 @@ namespace AdventureRpg
                                         new Rectangle(0, 0, tiles[z, x, y].tex.Width,
                                         tiles[z, x, y].tex.Height),
                                         Color.White, 0, tiles[z, x, y].origin, 1, SpriteEffects.None,
-                                        1.0f / ((float)tiles[z, x, y].pos.Y));
+                                        1.0f / tiles[z, x, y].pos.Y);
                                 }
                             }
                         }
@@ -259,7 +259,7 @@ namespace AdventureRpg
                     240 + (int)i.pos.Y - (int)camera.pos.Y),
                     i.animation.result,
                     Color.White, 0, new Vector2(16, 32), 1, SpriteEffects.None,
-                    1.0f / ((float)i.pos.Y));
+                    1.0f / i.pos.Y);
             }
         }
         public void DrawStatBars(SpriteBatch batch, Player player, Font font)
@@ -291,66 +291,66 @@ namespace AdventureRpg
             }
             player.buffedHp = (int)(player.maxHp * (1 + player.weapons[0].changeHp +
                 player.weapons[1].changeHp / 2));
-            int temp = (int)((128.0f / player.buffedHp) * player.hp); ;
+            int barWidth = (int)((128.0f / player.buffedHp) * player.hp);
             batch.Draw(statBar, new Rectangle(64, 320, 128, 16),
-                new Color((byte)100, (byte)50, (byte)50));
-            batch.Draw(statBar, new Rectangle(64, 320, temp, 16),
-                new Color((byte)200, (byte)100, (byte)100));
+                new Color(100, 50, 50));
+            batch.Draw(statBar, new Rectangle(64, 320, barWidth, 16),
+                new Color(200, 100, 100));
             font.Draw(batch, font.small, "Health: " + player.hp + " / " +
                  player.buffedHp, new Vector2(64, 320), Color.White);
 
             player.buffedMp = (int)(player.maxMp * (1 + player.weapons[0].changeMp +
                 player.weapons[1].changeMp / 2));
-            temp = (int)((128.0f / player.buffedMp) * player.mp); ;
+            barWidth = (int)((128.0f / player.buffedMp) * player.mp);
             batch.Draw(statBar, new Rectangle(64, 352, 128, 16),
-                new Color((byte)50, (byte)50, (byte)100));
-            batch.Draw(statBar, new Rectangle(64, 352, temp, 16),
-                new Color((byte)100, (byte)100, (byte)200));
+                new Color(50, 50, 100));
+            batch.Draw(statBar, new Rectangle(64, 352, barWidth, 16),
+                new Color(100, 100, 200));
             font.Draw(batch, font.small, "Soul: " + player.mp +
                 " / " + player.buffedMp, new Vector2(64, 352), Color.White);
 
             player.buffedSp = (int)(player.maxSp * (1 + player.weapons[0].changeSp +
                 player.weapons[1].changeSp / 2));
-            temp = (int)((128.0f / player.buffedSp) * player.sp); ;
+            barWidth = (int)((128.0f / player.buffedSp) * player.sp);
             batch.Draw(statBar, new Rectangle(64, 384, 128, 16),
-                new Color((byte)50, (byte)100, (byte)50));
-            batch.Draw(statBar, new Rectangle(64, 384, temp, 16),
-                new Color((byte)100, (byte)200, (byte)100));
+                new Color(50, 100, 50));
+            batch.Draw(statBar, new Rectangle(64, 384, barWidth, 16),
+                new Color(100, 200, 100));
             font.Draw(batch, font.small, "Stamina: " + (int)((100.0f / player.buffedSp) * player.sp) + "%",
                 new Vector2(64, 384), Color.White);
 
-            temp = (int)((128.0f / (player.neededXp - player.levelXp)) * (player.xp - player.levelXp)); ;
+            barWidth = (int)((128.0f / (player.neededXp - player.levelXp)) * (player.xp - player.levelXp));
             batch.Draw(statBar, new Rectangle(64, 416, 128, 16),
-                new Color((byte)100, (byte)100, (byte)100));
-            batch.Draw(statBar, new Rectangle(64, 416, temp, 16),
-                new Color((byte)200, (byte)200, (byte)200));
+                new Color(100, 100, 100));
+            batch.Draw(statBar, new Rectangle(64, 416, barWidth, 16),
+                new Color(200, 200, 200));
             font.Draw(batch, font.small, "Xp:", new Vector2(64, 416), Color.White);
 
             player.maxPower = player.powerLevel * 32;
-            temp = (int)((128.0f / (player.maxPower / player.powerLevel)) * player.power);
+            barWidth = (int)((128.0f / (player.maxPower / player.powerLevel)) * player.power);
             batch.Draw(statBar, new Rectangle(416, 416, 128, 16),
-                new Color((byte)100, (byte)100, (byte)50));
+                new Color(100, 100, 50));
             if (player.power >= 0)
-                batch.Draw(statBar, new Rectangle(416, 416, ValueCap(temp, 128), 16),
-                    new Color((byte)200, (byte)200, (byte)100));
+                batch.Draw(statBar, new Rectangle(416, 416, ValueCap(barWidth, 128), 16),
+                    new Color(200, 200, 100));
             if (player.power >= 32)
-                batch.Draw(statBar, new Rectangle(416, 416, ValueCap(temp - 128, 128), 16),
-                new Color((byte)255, (byte)255, (byte)100));
+                batch.Draw(statBar, new Rectangle(416, 416, ValueCap(barWidth - 128, 128), 16),
+                new Color(255, 255, 100));
             if (player.power >= 64)
-                batch.Draw(statBar, new Rectangle(416, 416, ValueCap(temp - 256, 128), 16),
-                    new Color((byte)255, (byte)255, (byte)200));
+                batch.Draw(statBar, new Rectangle(416, 416, ValueCap(barWidth - 256, 128), 16),
+                    new Color(255, 255, 200));
 
-            font.Draw(batch, font.small, "PowLvl: " + (int)(player.power / 32), new Vector2(416, 416), Color.White);
+            font.Draw(batch, font.small, "PowLvl: " + (player.power / 32), new Vector2(416, 416), Color.White);
 
             int x = 0;
             foreach (Enemy e in enemies)
             {
                 font.Draw(batch, font.small, e.name + "", new Vector2(64 + 160 * x, 32), Color.White);
-                temp = (int)((128.0f / e.maxHp) * e.hp);
+                barWidth = (int)((128.0f / e.maxHp) * e.hp);
                 batch.Draw(statBar, new Rectangle(64 + 160 * x, 64, 128, 10),
-                    new Color((byte)100, (byte)50, (byte)50));
-                batch.Draw(statBar, new Rectangle(64 + 160 * x, 64, temp, 10),
-                    new Color((byte)255, (byte)200, (byte)200));
+                    new Color(100, 50, 50));
+                batch.Draw(statBar, new Rectangle(64 + 160 * x, 64, barWidth, 10),
+                    new Color(255, 200, 200));
                 x++;
             }
         }

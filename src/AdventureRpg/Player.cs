@@ -122,13 +122,13 @@ namespace AdventureRpg {
 
                 if (((int)(buffedSp * 0.01f)) > 0) {
                     sp += (int)(buffedSp * 0.01f);
-                    if (sp >= (int)buffedSp) {
+                    if (sp >= buffedSp) {
                         sp = buffedSp;
                     }
                 }
                 else {
                     sp += 1;
-                    if (sp >= (int)buffedSp) {
+                    if (sp >= buffedSp) {
                         sp = buffedSp;
                     }
                 }
@@ -279,25 +279,25 @@ namespace AdventureRpg {
                 }
 
 
-                bool atk = false;
+                bool interacted = false;
                 if (keyState.IsKeyDown(Keys.Space) || padState.IsButtonDown(Buttons.A)) {
                     if (Main.currentState == Main.CurrentState.Explore) {
                         if (!scene.on) {
                             if (scene.timer == 0) {
 
-                                for (int i1 = 0; i1 < map.items.Count; i1++) {
+                                for (int i = 0; i < map.items.Count; i++) {
 
-                                    if (collision.Intersects(map.items[i1].collision)) {
-                                        foreach (Item i in mainItems) {
-                                            if (i.name == map.items[i1].name) {
-                                                i.Add(1);
+                                    if (collision.Intersects(map.items[i].collision)) {
+                                        foreach (Item item in mainItems) {
+                                            if (item.name == map.items[i].name) {
+                                                item.Add(1);
 
-                                                map.counters.Add(new Counter(map.items[i1].name ?? "", pos + new Vector2(0, -32), Color.White));
+                                                map.counters.Add(new Counter(map.items[i].name ?? "", pos + new Vector2(0, -32), Color.White));
                                             }
                                         }
 
-                                        map.items.Remove(map.items[i1]);
-                                        atk = true;
+                                        map.items.Remove(map.items[i]);
+                                        interacted = true;
                                         attackTimer = 500;
                                     }
                                 }
@@ -307,7 +307,7 @@ namespace AdventureRpg {
                 }
 
                 if (keyState.IsKeyDown(Keys.Space) || padState.IsButtonDown(Buttons.A)) {
-                    if (atk == false) {
+                    if (interacted == false) {
                         if (attackTimer == 0) {
                             if (Main.currentState == Main.CurrentState.Explore) {
                                 if (!scene.on) {
@@ -326,7 +326,7 @@ namespace AdventureRpg {
                                                         attackTimer = 0;
                                                     }
 
-                                                    atk = true;
+                                                    interacted = true;
                                                 }
                                                 catch {
                                                     //scenePlace may point past the end of the npc's scenes
@@ -345,7 +345,7 @@ namespace AdventureRpg {
                 if (keyState.IsKeyDown(Keys.Space) || padState.IsButtonDown(Buttons.A)) {
                     battleFleeTimer = 0;
 
-                    if (atk == false) {
+                    if (interacted == false) {
                         if (attackTimer == 0) {
                             if (sp >= weapons[selectedWeapon].weight) {
 
@@ -466,15 +466,15 @@ namespace AdventureRpg {
 
             foreach (Weapon w in weapons) {
                 foreach (Particle pa in w.particles) {
-                    Tile[,,] tls = map.tiles;
-                    int uboundX = tls.GetUpperBound(0);
-                    int uboundY = tls.GetUpperBound(1);
-                    int uboundZ = tls.GetUpperBound(2);
+                    Tile[,,] tiles = map.tiles;
+                    int uboundX = tiles.GetUpperBound(0);
+                    int uboundY = tiles.GetUpperBound(1);
+                    int uboundZ = tiles.GetUpperBound(2);
 
-                    for (int x1 = tls.GetLowerBound(0); x1 <= uboundX; x1++) {
-                        for (int y1 = tls.GetLowerBound(1); y1 <= uboundY; y1++) {
-                            for (int z1 = tls.GetLowerBound(2); z1 <= uboundZ; z1++) {
-                                Tile t1 = tls[x1, y1, z1];
+                    for (int x1 = tiles.GetLowerBound(0); x1 <= uboundX; x1++) {
+                        for (int y1 = tiles.GetLowerBound(1); y1 <= uboundY; y1++) {
+                            for (int z1 = tiles.GetLowerBound(2); z1 <= uboundZ; z1++) {
+                                Tile t1 = tiles[x1, y1, z1];
                                 if (t1.collidable) {
                                     if (t1.collision.Intersects(pa.collision)) {
                                         pa.isDone = true;
@@ -574,22 +574,22 @@ namespace AdventureRpg {
             //Magicks
 
             foreach (Magick m in magicks) {
-                foreach (Particle mp in m.particles) {
+                foreach (Particle particle in m.particles) {
                     if (!m.self) {
-                        Tile[,,] tls = map.tiles;
-                        int uboundX = tls.GetUpperBound(0);
-                        int uboundY = tls.GetUpperBound(1);
-                        int uboundZ = tls.GetUpperBound(2);
+                        Tile[,,] tiles = map.tiles;
+                        int uboundX = tiles.GetUpperBound(0);
+                        int uboundY = tiles.GetUpperBound(1);
+                        int uboundZ = tiles.GetUpperBound(2);
 
-                        for (int x1 = tls.GetLowerBound(0); x1 <= uboundX; x1++) {
-                            for (int y1 = tls.GetLowerBound(1); y1 <= uboundY; y1++) {
-                                for (int z1 = tls.GetLowerBound(2); z1 <= uboundZ; z1++) {
-                                    Tile t1 = tls[x1, y1, z1];
+                        for (int x1 = tiles.GetLowerBound(0); x1 <= uboundX; x1++) {
+                            for (int y1 = tiles.GetLowerBound(1); y1 <= uboundY; y1++) {
+                                for (int z1 = tiles.GetLowerBound(2); z1 <= uboundZ; z1++) {
+                                    Tile t1 = tiles[x1, y1, z1];
                                     if (t1.collidable) {
-                                        if (t1.collision.Intersects(mp.collision)) {
-                                            mp.isDone = true;
+                                        if (t1.collision.Intersects(particle.collision)) {
+                                            particle.isDone = true;
 
-                                            m.explosions.Add(new Explosion(m.explosionType, currentAnimation, mp.pos));
+                                            m.explosions.Add(new Explosion(m.explosionType, currentAnimation, particle.pos));
 
                                             sound.PlaySfx(m.hitSound);
                                         }
@@ -600,7 +600,7 @@ namespace AdventureRpg {
 
                         foreach (Enemy e1 in map.enemies) {
                             if (e1.invincibleTimer == 0) {
-                                if (mp.collision.Intersects(e1.collision)) {
+                                if (particle.collision.Intersects(e1.collision)) {
                                     power += 1;
                                     if (power > maxPower) { power = maxPower; }
 
@@ -628,9 +628,9 @@ namespace AdventureRpg {
 
                                     e1.invincibleTimer = 300;
 
-                                    mp.isDone = true;
+                                    particle.isDone = true;
 
-                                    m.explosions.Add(new Explosion(m.explosionType, currentAnimation, mp.pos));
+                                    m.explosions.Add(new Explosion(m.explosionType, currentAnimation, particle.pos));
 
                                     map.counters.Add(new Counter(Math.Abs(m.hpDamage), e1.pos, Color.White));
 
@@ -651,7 +651,7 @@ namespace AdventureRpg {
                             if (!n1.isDone) {
                                 if (n1.attackable) {
                                     if (n1.invincibleTimer == 0) {
-                                        if (mp.collision.Intersects(n1.collision)) {
+                                        if (particle.collision.Intersects(n1.collision)) {
 
                                             n1.hp -= m.hpDamage;
                                             if (n1.hp <= 0) { n1.hp = 0; }
@@ -664,9 +664,9 @@ namespace AdventureRpg {
 
                                             n1.invincibleTimer = 300;
 
-                                            mp.isDone = true;
+                                            particle.isDone = true;
 
-                                            m.explosions.Add(new Explosion(m.explosionType, currentAnimation, mp.pos));
+                                            m.explosions.Add(new Explosion(m.explosionType, currentAnimation, particle.pos));
 
                                             sound.PlaySfx(m.hitSound);
                                         }
@@ -678,14 +678,14 @@ namespace AdventureRpg {
 
                     if (m.self) {
                         if (invincibleTimer == 0) {
-                            if (mp.collision.Intersects(collision)) {
+                            if (particle.collision.Intersects(collision)) {
                                 hp -= m.hpDamage;
                                 if (hp <= 0) { hp = 0; }
-                                if (hp >= (int)buffedHp) { hp = buffedHp; }
+                                if (hp >= buffedHp) { hp = buffedHp; }
 
                                 this.mp -= m.mpDamage;
                                 if (this.mp <= 0) { this.mp = 0; }
-                                if (this.mp >= (int)buffedMp) { this.mp = buffedMp; }
+                                if (this.mp >= buffedMp) { this.mp = buffedMp; }
 
                                 invincibleTimer = 600;
 
@@ -814,16 +814,16 @@ namespace AdventureRpg {
                 }
 
                 foreach (Magick m in e1.magicks) {
-                    foreach (Particle mp in m.particles) {
-                        if (mp.collision.Intersects(collision)) {
+                    foreach (Particle particle in m.particles) {
+                        if (particle.collision.Intersects(collision)) {
                             hp -= m.hpDamage;
                             if (hp <= 0) { hp = 0; }
 
                             invincibleTimer = 600;
 
-                            mp.isDone = true;
+                            particle.isDone = true;
 
-                            m.explosions.Add(new Explosion(m.explosionType, currentAnimation, mp.pos));
+                            m.explosions.Add(new Explosion(m.explosionType, currentAnimation, particle.pos));
 
                             map.counters.Add(new Counter(Math.Abs(m.hpDamage), pos, Color.Pink));
 
@@ -862,7 +862,7 @@ namespace AdventureRpg {
                 m.Update(gametime);
             }
 
-            collision = new Rectangle((int)pos.X + 3 - (int)animations[currentAnimation].result.Width / 2, (int)pos.Y - (int)animations[currentAnimation].result.Height / 2, (int)animations[currentAnimation].result.Width - 6, (int)animations[currentAnimation].result.Height / 2);
+            collision = new Rectangle((int)pos.X + 3 - animations[currentAnimation].result.Width / 2, (int)pos.Y - animations[currentAnimation].result.Height / 2, animations[currentAnimation].result.Width - 6, animations[currentAnimation].result.Height / 2);
 
             //Collision
 
@@ -960,7 +960,7 @@ namespace AdventureRpg {
                 w.Update(gametime);
             }
 
-            collision = new Rectangle((int)pos.X - (int)animations[currentAnimation].result.Width / 2, (int)pos.Y - (int)animations[currentAnimation].result.Height / 2, (int)animations[currentAnimation].result.Width, (int)animations[currentAnimation].result.Height / 2);
+            collision = new Rectangle((int)pos.X - animations[currentAnimation].result.Width / 2, (int)pos.Y - animations[currentAnimation].result.Height / 2, animations[currentAnimation].result.Width, animations[currentAnimation].result.Height / 2);
         }
 
         public void Draw(SpriteBatch batch, Camera camera, Map map) {
@@ -1128,13 +1128,13 @@ namespace AdventureRpg {
 
         public void UpdateStats() {
             if (hp > buffedHp) {
-                hp = (int)buffedHp;
+                hp = buffedHp;
             }
             if (mp > buffedMp) {
-                mp = (int)buffedMp;
+                mp = buffedMp;
             }
             if (sp > buffedSp) {
-                sp = (int)buffedSp;
+                sp = buffedSp;
             }
         }
     }
