@@ -441,7 +441,7 @@ namespace AdventureRpg
 				{
 					if (keyB.IsKeyDown(Keys.Space) || pad.IsButtonDown(Buttons.A))
 					{
-						// Load New Game
+						// Load Saved Game
 						if (title.currentState == Title.CurrentState.Loading)
 						{
 							try
@@ -842,16 +842,16 @@ namespace AdventureRpg
 							{
 								if (choice.choiceMade == 0)
 								{	
-									bool hasFragment = false;
+									bool offeringMade = false;
 									foreach (Item item in items)
 									{
 										if (item.count >= 5 && item.name == "Gold Medal")
 										{
-											hasFragment = true;
+											offeringMade = true;
 											item.count -= 5;
 										}
 									}
-									if (hasFragment == true)
+									if (offeringMade == true)
 									{
 										foreach (Item item in items)
 										{
@@ -869,16 +869,16 @@ namespace AdventureRpg
 							{
 								if (choice.choiceMade == 0)
 								{	
-									bool hasFragment = false;
+									bool offeringMade = false;
 									foreach (Item item in items)
 									{
 										if (item.count >= 5 && item.name == "Adamant Fang")
 										{
-											hasFragment = true;
+											offeringMade = true;
 											item.count -= 5;
 										}
 									}
-									if (hasFragment == true)
+									if (offeringMade == true)
 									{
 										foreach (Item item in items)
 										{
@@ -896,16 +896,16 @@ namespace AdventureRpg
 							{
 								if (choice.choiceMade == 0)
 								{	
-									bool hasFragment = false;
+									bool offeringMade = false;
 									foreach (Item item in items)
 									{
 										if (item.count >= 5 && item.name == "Fox Pelt")
 										{
-											hasFragment = true;
+											offeringMade = true;
 											item.count -= 5;
 										}
 									}
-									if (hasFragment == true)
+									if (offeringMade == true)
 									{
 										foreach (Item item in items)
 										{
@@ -1069,7 +1069,7 @@ namespace AdventureRpg
 									}
 								}
 								LoadMap("JunasCastle_PlayersRoom", false);
-								player.pos = player.pos = new Vector2(map.tileSize * 9, map.tileSize * 3);
+								player.pos = new Vector2(map.tileSize * 9, map.tileSize * 3);
 							}
 						}
 
@@ -1168,7 +1168,7 @@ namespace AdventureRpg
 							if (scene.end)
 							{
 								LoadMap("JunasCastle_PlayersRoom", false);
-								player.pos = player.pos = new Vector2(map.tileSize * 9, map.tileSize * 3);
+								player.pos = new Vector2(map.tileSize * 9, map.tileSize * 3);
 								scene = new Scene("Woke Up");
 							}
 						}
@@ -1271,7 +1271,7 @@ namespace AdventureRpg
 							if (scene.end)
 							{
 								LoadMap("JunasCastle_PlayersRoom", false);
-								player.pos = player.pos = new Vector2(map.tileSize * 9, map.tileSize * 4);
+								player.pos = new Vector2(map.tileSize * 9, map.tileSize * 4);
 								scene = new Scene("Just A Dream");
 								eventHandles[18] = 3;
 							}
@@ -1415,7 +1415,7 @@ namespace AdventureRpg
 							if (scene.end)
 							{
 								LoadMap("JunasCastle_PlayersRoom", false);
-								player.pos = player.pos = new Vector2(map.tileSize * 9, map.tileSize * 3);
+								player.pos = new Vector2(map.tileSize * 9, map.tileSize * 3);
 							}
 						}
 						if (scene.handle == "Final Mission")
@@ -1632,7 +1632,7 @@ namespace AdventureRpg
 
 								foreach (Weapon weapon in player.weapons)
 								{
-									weapon.attackCollision = new Rectangle(0, 00, 00, 00);
+									weapon.attackCollision = new Rectangle(0, 0, 0, 0);
 
 									foreach (Particle particle in weapon.particles)
 										particle.collision = new Rectangle(0, 0, 0, 0);
@@ -2132,15 +2132,15 @@ namespace AdventureRpg
 						{
 							if (scene.end && eventHandles[3] == 1)
 							{
-								bool _has = false;
+								bool has = false;
 								foreach (Item item in items)
 								{
 									if (item.name == "Sewer Key" && item.count > 0)
 									{
-										_has = true;
+										has = true;
 									}
 								}
-								if (_has == false)
+								if (has == false)
 								{
 									scene = new Scene("Its Locked");
 									foreach (Npc npc in map.npcs)
@@ -2151,7 +2151,7 @@ namespace AdventureRpg
 										}
 									}
 								}
-								if (_has == true && eventHandles[7] == 0)
+								if (has == true && eventHandles[7] == 0)
 								{
 									LoadMap("LesanSewers_Entrance", true);
 									player.pos = new Vector2(map.tileSize * 23, map.tileSize * 6);
@@ -3039,7 +3039,7 @@ namespace AdventureRpg
 								{
 									eventHandles[19] = 1;
 									LoadMap("JunasCastle_PlayersRoom", false);
-									player.pos = player.pos = new Vector2(map.tileSize * 9, map.tileSize * 4);
+									player.pos = new Vector2(map.tileSize * 9, map.tileSize * 4);
 									scene = new Scene("Up At Night");
 								}
 								if (eventHandles[25] == 2)
@@ -4661,13 +4661,13 @@ namespace AdventureRpg
 			}
 		}
 
-		public void AddItem(string filename, int quan)
+		public void AddItem(string name, int quantity)
 		{
 			foreach (Item item in items)
 			{
-				if (item.name == filename)
+				if (item.name == name)
 				{
-					item.Add(quan);
+					item.Add(quantity);
 				}
 			}
 		}
