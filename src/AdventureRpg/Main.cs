@@ -605,14 +605,14 @@ namespace AdventureRpg
 						{
 							enemy.pos = new Vector2(player.pos.X + map.rand.Next(640) - 320, player.pos.Y + map.rand.Next(480) - 240);
 
-							// Get Enemy Player From Center
+							// Keep Enemy Inside The Near Map Edges
 							if (enemy.pos.X <= enemy.animations[enemy.currentAnimation].result.Width / 2)
 								enemy.pos.X = enemy.animations[enemy.currentAnimation].result.Width / 2;
 
 							if (enemy.pos.Y <= enemy.animations[enemy.currentAnimation].result.Height)
 								enemy.pos.Y = enemy.animations[enemy.currentAnimation].result.Height;
 
-							// Get Player From Far Side
+							// Keep Enemy Inside The Far Map Edges
 							if (enemy.pos.X >= map.size.X - (enemy.animations[enemy.currentAnimation].result.Width / 2))
 								enemy.pos.X = map.size.X - (enemy.animations[enemy.currentAnimation].result.Width / 2);
 
@@ -4548,14 +4548,14 @@ namespace AdventureRpg
 
 				enemy.pos = new Vector2(player.pos.X + map.rand.Next(640) - 320, player.pos.Y + map.rand.Next(480) - 240);
 
-				// Get Enemy Player From Center
+				// Keep Enemy Inside The Near Map Edges
 				if (enemy.pos.X <= enemy.animations[enemy.currentAnimation].result.Width / 2)
 					enemy.pos.X = enemy.animations[enemy.currentAnimation].result.Width / 2;
 
 				if (enemy.pos.Y <= enemy.animations[enemy.currentAnimation].result.Height)
 					enemy.pos.Y = enemy.animations[enemy.currentAnimation].result.Height;
 
-				// Get Player From Far Side
+				// Keep Enemy Inside The Far Map Edges
 				if (enemy.pos.X >= map.size.X - (enemy.animations[enemy.currentAnimation].result.Width / 2))
 					enemy.pos.X = map.size.X - (enemy.animations[enemy.currentAnimation].result.Width / 2);
 
@@ -4583,14 +4583,14 @@ namespace AdventureRpg
 				{
 					enemy.pos = new Vector2(player.pos.X + map.rand.Next(640) - 320, player.pos.Y + map.rand.Next(480) - 240);
 
-					// Get Enemy Player From Center
+					// Keep Enemy Inside The Near Map Edges
 					if (enemy.pos.X <= enemy.animations[enemy.currentAnimation].result.Width / 2)
 						enemy.pos.X = enemy.animations[enemy.currentAnimation].result.Width / 2;
 
 					if (enemy.pos.Y <= enemy.animations[enemy.currentAnimation].result.Height)
 						enemy.pos.Y = enemy.animations[enemy.currentAnimation].result.Height;
 
-					// Get Player From Far Side
+					// Keep Enemy Inside The Far Map Edges
 					if (enemy.pos.X >= map.size.X - (enemy.animations[enemy.currentAnimation].result.Width / 2))
 						enemy.pos.X = map.size.X - (enemy.animations[enemy.currentAnimation].result.Width / 2);
 

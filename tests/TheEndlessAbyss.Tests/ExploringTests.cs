@@ -9,7 +9,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>
-    /// Job "Exploring" on the campsite (layout in MapLoadingTests): the hero walks with the arrows, stops at the
+    /// Exploring the campsite (layout in MapLoadingTests): the hero walks with the arrows, stops at the
     /// wall border and at trees, the camera follows him inside the map's edges, and the bandit walks his path.
     /// </summary>
     public class ExploringTests

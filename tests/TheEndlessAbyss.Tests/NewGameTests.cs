@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TheEndlessAbyss.Tests
 {
-    /// <summary>Job "New game": Start → Easy → "Prologue" → name screen → exploring the campsite.</summary>
+    /// <summary>A new game: Start → Easy → "Prologue" → name screen → exploring the campsite.</summary>
     public class NewGameTests
     {
         [Fact]

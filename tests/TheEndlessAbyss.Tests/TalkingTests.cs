@@ -7,7 +7,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>
-    /// Job "Talking to NPCs, choices": Space beside an NPC plays his scene (Data/Scenes), Space pages it,
+    /// Talking to NPCs, and choices: Space beside an NPC plays his scene (Data/Scenes), Space pages it,
     /// the scene's handler in Main moves the NPC on to his next scene; the bandit's "Lets Battle" ends in a Yes/No choice.
     /// </summary>
     public class TalkingTests

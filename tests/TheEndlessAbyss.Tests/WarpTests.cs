@@ -10,7 +10,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>
-    /// Job "Warps": the cyan ring on the campsite's east wall (NPC "Warp Seaplains_WindingPath_West", whose scene
+    /// Warps: the cyan ring on the campsite's east wall (NPC "Warp Seaplains_WindingPath_West", whose scene
     /// file does not exist, so its scene ends at once) loads the winding path with a fade from the last frame shown,
     /// and one time in five a load screen that Space dismisses.
     /// </summary>

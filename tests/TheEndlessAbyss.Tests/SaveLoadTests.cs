@@ -8,8 +8,8 @@ using Xunit;
 
 namespace TheEndlessAbyss.Tests
 {
-    /// <summary>Saving from the menu's Journal; loading it back is in LoadRestoreJobTests.</summary>
-    public class SaveLoadJobTests
+    /// <summary>Saving from the menu's Journal; loading it back is in LoadRestoreTests.</summary>
+    public class SaveLoadTests
     {
         [Fact]
         public void Journal_saves_the_game_and_the_map_s_npc_progress_to_the_chosen_slot_and_lists_it_once_or_says_it_failed()

@@ -8,7 +8,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>Battles: sword, bow, random encounters, fleeing, game over. The bandit's battle is escapable.</summary>
-    public class BattleJobTests
+    public class BattleTests
     {
         [Fact]
         public void Sword_kill_gives_xp_gold_and_a_level_then_the_battle_ends_to_the_old_music()

@@ -8,7 +8,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>A game saved in the Journal comes back through Load on the title (not in trial mode).</summary>
-    public class LoadRestoreJobTests
+    public class LoadRestoreTests
     {
         [Fact]
         public void Load_on_the_title_restores_a_saved_game()

@@ -6,7 +6,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>The title's hub: Start (see NewGameTests), Load, Exit.</summary>
-    public class StartJobTests
+    public class StartTests
     {
         [Fact]
         public void On_the_title_Load_does_nothing_in_trial_mode_and_Exit_quits_the_game()

@@ -8,7 +8,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>The story's chains: the Sorceress's dream and magick, the Hermit's tutorial, Isaac and the end.</summary>
-    public class StoryJobTests
+    public class StoryTests
     {
         [Fact]
         public void The_dream_of_the_Sorceress_awakens_magick_which_Left_Alt_casts()

@@ -7,7 +7,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>The world map: the Cartographer opens it once a place is known; Space travels, Escape cancels.</summary>
-    public class WorldMapJobTests
+    public class WorldMapTests
     {
         [Fact]
         public void Trader_and_Cartographer_take_the_hero_to_Port_Maracas_in_the_Coming_Shadow()

@@ -5,8 +5,8 @@ using Xunit;
 
 namespace TheEndlessAbyss.Tests
 {
-    /// <summary>The menu (M): Items, Gear, Magicks, Journal (see SaveLoadJobTests), Return, ExitGame.</summary>
-    public class MenuJobTests
+    /// <summary>The menu (M): Items, Gear, Magicks, Journal (see SaveLoadTests), Return, ExitGame.</summary>
+    public class MenuTests
     {
         [Fact]
         public void Items_puts_a_usable_item_in_the_quick_slot_and_Left_Ctrl_uses_it_and_an_empty_list_takes_Enter()

@@ -7,7 +7,7 @@ using Xunit;
 namespace TheEndlessAbyss.Tests
 {
     /// <summary>The Merchant's shop and the Guild clerk's quest board (both TEA.Shop).</summary>
-    public class ShopJobTests
+    public class ShopTests
     {
         [Fact]
         public void Merchant_buys_and_sells_for_gold_but_not_without_the_gold_nor_key_items()
