@@ -313,12 +313,12 @@ namespace AdventureRpg {
                                 if (!scene.on) {
 
                                     if (scene.timer == 0) {
-                                        foreach (Npc n1 in map.npcs) {
-                                            if (!n1.isDone && collision.Intersects(n1.collision)) {
+                                        foreach (Npc npc in map.npcs) {
+                                            if (!npc.isDone && collision.Intersects(npc.collision)) {
 
                                                 try {
-                                                    if (n1.scenes[n1.scenePlace] != "") {
-                                                        scene = new Scene(n1.scenes[n1.scenePlace]);
+                                                    if (npc.scenes[npc.scenePlace] != "") {
+                                                        scene = new Scene(npc.scenes[npc.scenePlace]);
                                                         attackTimer = 500;
                                                     }
                                                     else {
@@ -474,9 +474,9 @@ namespace AdventureRpg {
                     for (int x1 = tiles.GetLowerBound(0); x1 <= uboundX; x1++) {
                         for (int y1 = tiles.GetLowerBound(1); y1 <= uboundY; y1++) {
                             for (int z1 = tiles.GetLowerBound(2); z1 <= uboundZ; z1++) {
-                                Tile t1 = tiles[x1, y1, z1];
-                                if (t1.collidable) {
-                                    if (t1.collision.Intersects(pa.collision)) {
+                                Tile tile = tiles[x1, y1, z1];
+                                if (tile.collidable) {
+                                    if (tile.collision.Intersects(pa.collision)) {
                                         pa.isDone = true;
 
                                         w.explosions.Add(new Explosion(w.explosionType, currentAnimation, pa.pos));
@@ -488,33 +488,33 @@ namespace AdventureRpg {
                         }
                     }
 
-                    foreach (Enemy e1 in map.enemies) {
-                        if (e1.invincibleTimer == 0) {
-                            if (pa.collision.Intersects(e1.collision)) {
+                    foreach (Enemy enemy in map.enemies) {
+                        if (enemy.invincibleTimer == 0) {
+                            if (pa.collision.Intersects(enemy.collision)) {
                                 power += 1;
                                 if (power > maxPower) { power = maxPower; }
 
-                                e1.hp -= w.attack + w.attackCharge;
-                                if (e1.hp <= 0) {
-                                    e1.hp = 0;
+                                enemy.hp -= w.attack + w.attackCharge;
+                                if (enemy.hp <= 0) {
+                                    enemy.hp = 0;
                                 }
-                                if (e1.hp == 0) {
-                                    map.rand.Next(e1.itemReward.Length);
-                                    if (e1.itemReward[0] != "") {
-                                        map.SpawnItem(e1.itemReward, e1.pos);
+                                if (enemy.hp == 0) {
+                                    map.rand.Next(enemy.itemReward.Length);
+                                    if (enemy.itemReward[0] != "") {
+                                        map.SpawnItem(enemy.itemReward, enemy.pos);
                                     }
                                 }
-                                e1.invincibleTimer = 300;
+                                enemy.invincibleTimer = 300;
 
-                                e1.bravery -= w.attack + w.attackCharge;
-                                if (e1.bravery <= 0) {
-                                    e1.bravery = 0;
+                                enemy.bravery -= w.attack + w.attackCharge;
+                                if (enemy.bravery <= 0) {
+                                    enemy.bravery = 0;
                                 }
-                                e1.stunResist -= w.stun;
-                                if (e1.stunResist <= 0) { e1.stunResist = 0; }
-                                if (e1.stunResist == 0 || e1.bravery == 0) {
-                                    if (e1.recoverTimer == 0) {
-                                        e1.recoverTimer = e1.stunRate;
+                                enemy.stunResist -= w.stun;
+                                if (enemy.stunResist <= 0) { enemy.stunResist = 0; }
+                                if (enemy.stunResist == 0 || enemy.bravery == 0) {
+                                    if (enemy.recoverTimer == 0) {
+                                        enemy.recoverTimer = enemy.stunRate;
                                     }
                                 }
 
@@ -522,16 +522,16 @@ namespace AdventureRpg {
 
                                 w.explosions.Add(new Explosion(w.explosionType, currentAnimation, pa.pos));
 
-                                if (w.attack != 0) { map.counters.Add(new Counter(Math.Abs(w.attack + w.attackCharge), e1.pos, Color.White)); }
-                                if (w.stun != 0) { map.counters.Add(new Counter(Math.Abs(w.stun), e1.pos + new Vector2(16, 0), Color.Yellow)); }
+                                if (w.attack != 0) { map.counters.Add(new Counter(Math.Abs(w.attack + w.attackCharge), enemy.pos, Color.White)); }
+                                if (w.stun != 0) { map.counters.Add(new Counter(Math.Abs(w.stun), enemy.pos + new Vector2(16, 0), Color.Yellow)); }
 
                                 sound.PlaySfx(weapons[selectedWeapon].hitSound);
 
-                                if (e1.hp <= 0) {
-                                    xp += e1.xp;
-                                    gold += e1.goldReward;
+                                if (enemy.hp <= 0) {
+                                    xp += enemy.xp;
+                                    gold += enemy.goldReward;
 
-                                    map.counters.Add(new Counter("+" + e1.goldReward + " G", e1.pos + new Vector2(16, 0), new Color(255, 255, 0)));
+                                    map.counters.Add(new Counter("+" + enemy.goldReward + " G", enemy.pos + new Vector2(16, 0), new Color(255, 255, 0)));
                                 }
 
                                 if (xp >= neededXp) {
@@ -541,22 +541,22 @@ namespace AdventureRpg {
                         }
                     }
 
-                    foreach (Npc n1 in map.npcs) {
-                        if (!n1.isDone) {
-                            if (n1.attackable) {
-                                if (n1.invincibleTimer == 0) {
-                                    if (pa.collision.Intersects(n1.collision)) {
+                    foreach (Npc npc in map.npcs) {
+                        if (!npc.isDone) {
+                            if (npc.attackable) {
+                                if (npc.invincibleTimer == 0) {
+                                    if (pa.collision.Intersects(npc.collision)) {
 
-                                        n1.hp -= w.attack + w.attackCharge;
-                                        if (n1.hp <= 0) { n1.hp = 0; }
-                                        if (n1.hp >= n1.maxHp) { n1.hp = n1.maxHp; }
-                                        if (n1.hp == 0) {
-                                            if (n1.itemNames[0] != "") {
-                                                map.SpawnItem(n1.itemNames[map.rand.Next(n1.itemNames.Length)], n1.spawnChance, n1.pos);
+                                        npc.hp -= w.attack + w.attackCharge;
+                                        if (npc.hp <= 0) { npc.hp = 0; }
+                                        if (npc.hp >= npc.maxHp) { npc.hp = npc.maxHp; }
+                                        if (npc.hp == 0) {
+                                            if (npc.itemNames[0] != "") {
+                                                map.SpawnItem(npc.itemNames[map.rand.Next(npc.itemNames.Length)], npc.spawnChance, npc.pos);
                                             }
                                         }
 
-                                        n1.invincibleTimer = 300;
+                                        npc.invincibleTimer = 300;
 
                                         pa.isDone = true;
 
@@ -584,9 +584,9 @@ namespace AdventureRpg {
                         for (int x1 = tiles.GetLowerBound(0); x1 <= uboundX; x1++) {
                             for (int y1 = tiles.GetLowerBound(1); y1 <= uboundY; y1++) {
                                 for (int z1 = tiles.GetLowerBound(2); z1 <= uboundZ; z1++) {
-                                    Tile t1 = tiles[x1, y1, z1];
-                                    if (t1.collidable) {
-                                        if (t1.collision.Intersects(particle.collision)) {
+                                    Tile tile = tiles[x1, y1, z1];
+                                    if (tile.collidable) {
+                                        if (tile.collision.Intersects(particle.collision)) {
                                             particle.isDone = true;
 
                                             m.explosions.Add(new Explosion(m.explosionType, currentAnimation, particle.pos));
@@ -598,46 +598,46 @@ namespace AdventureRpg {
                             }
                         }
 
-                        foreach (Enemy e1 in map.enemies) {
-                            if (e1.invincibleTimer == 0) {
-                                if (particle.collision.Intersects(e1.collision)) {
+                        foreach (Enemy enemy in map.enemies) {
+                            if (enemy.invincibleTimer == 0) {
+                                if (particle.collision.Intersects(enemy.collision)) {
                                     power += 1;
                                     if (power > maxPower) { power = maxPower; }
 
-                                    e1.hp -= m.hpDamage;
-                                    if (e1.hp <= 0) {
-                                        e1.hp = 0;
+                                    enemy.hp -= m.hpDamage;
+                                    if (enemy.hp <= 0) {
+                                        enemy.hp = 0;
                                     }
-                                    if (e1.hp == 0) {
-                                        map.rand.Next(e1.itemReward.Length);
-                                        if (e1.itemReward[0] != "") {
-                                            map.SpawnItem(e1.itemReward, e1.pos);
+                                    if (enemy.hp == 0) {
+                                        map.rand.Next(enemy.itemReward.Length);
+                                        if (enemy.itemReward[0] != "") {
+                                            map.SpawnItem(enemy.itemReward, enemy.pos);
                                         }
                                     }
-                                    if (e1.hp >= e1.maxHp) {
-                                        e1.hp = e1.maxHp;
+                                    if (enemy.hp >= enemy.maxHp) {
+                                        enemy.hp = enemy.maxHp;
                                     }
 
-                                    e1.mp -= m.mpDamage;
-                                    if (e1.mp <= 0) {
-                                        e1.mp = 0;
+                                    enemy.mp -= m.mpDamage;
+                                    if (enemy.mp <= 0) {
+                                        enemy.mp = 0;
                                     }
-                                    if (e1.mp >= e1.maxMp) {
-                                        e1.mp = e1.maxMp;
+                                    if (enemy.mp >= enemy.maxMp) {
+                                        enemy.mp = enemy.maxMp;
                                     }
 
-                                    e1.invincibleTimer = 300;
+                                    enemy.invincibleTimer = 300;
 
                                     particle.isDone = true;
 
                                     m.explosions.Add(new Explosion(m.explosionType, currentAnimation, particle.pos));
 
-                                    map.counters.Add(new Counter(Math.Abs(m.hpDamage), e1.pos, Color.White));
+                                    map.counters.Add(new Counter(Math.Abs(m.hpDamage), enemy.pos, Color.White));
 
                                     sound.PlaySfx(m.hitSound);
 
-                                    if (e1.hp <= 0) {
-                                        xp += e1.xp;
+                                    if (enemy.hp <= 0) {
+                                        xp += enemy.xp;
                                     }
 
                                     if (xp >= neededXp) {
@@ -647,22 +647,22 @@ namespace AdventureRpg {
                             }
                         }
 
-                        foreach (Npc n1 in map.npcs) {
-                            if (!n1.isDone) {
-                                if (n1.attackable) {
-                                    if (n1.invincibleTimer == 0) {
-                                        if (particle.collision.Intersects(n1.collision)) {
+                        foreach (Npc npc in map.npcs) {
+                            if (!npc.isDone) {
+                                if (npc.attackable) {
+                                    if (npc.invincibleTimer == 0) {
+                                        if (particle.collision.Intersects(npc.collision)) {
 
-                                            n1.hp -= m.hpDamage;
-                                            if (n1.hp <= 0) { n1.hp = 0; }
-                                            if (n1.hp >= n1.maxHp) { n1.hp = n1.maxHp; }
-                                            if (n1.hp == 0) {
-                                                if (n1.itemNames[0] != "") {
-                                                    map.SpawnItem(n1.itemNames[map.rand.Next(n1.itemNames.Length)], n1.spawnChance, n1.pos);
+                                            npc.hp -= m.hpDamage;
+                                            if (npc.hp <= 0) { npc.hp = 0; }
+                                            if (npc.hp >= npc.maxHp) { npc.hp = npc.maxHp; }
+                                            if (npc.hp == 0) {
+                                                if (npc.itemNames[0] != "") {
+                                                    map.SpawnItem(npc.itemNames[map.rand.Next(npc.itemNames.Length)], npc.spawnChance, npc.pos);
                                                 }
                                             }
 
-                                            n1.invincibleTimer = 300;
+                                            npc.invincibleTimer = 300;
 
                                             particle.isDone = true;
 
@@ -714,21 +714,21 @@ namespace AdventureRpg {
                     }
                 }
 
-                foreach (Npc n1 in map.npcs) {
-                    if (!n1.isDone) {
-                        if (n1.attackable) {
-                            if (n1.invincibleTimer == 0) {
+                foreach (Npc npc in map.npcs) {
+                    if (!npc.isDone) {
+                        if (npc.attackable) {
+                            if (npc.invincibleTimer == 0) {
                                 if (!weapons[selectedWeapon].isRanged) {
-                                    if (weapons[selectedWeapon].attackCollision.Intersects(n1.collision)) {
-                                        n1.hp -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
-                                        if (n1.hp <= 0) { n1.hp = 0; }
-                                        if (n1.hp == 0) {
-                                            if (n1.itemNames[0] != "") {
-                                                map.SpawnItem(n1.itemNames[map.rand.Next(n1.itemNames.Length)], n1.spawnChance, n1.pos);
+                                    if (weapons[selectedWeapon].attackCollision.Intersects(npc.collision)) {
+                                        npc.hp -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
+                                        if (npc.hp <= 0) { npc.hp = 0; }
+                                        if (npc.hp == 0) {
+                                            if (npc.itemNames[0] != "") {
+                                                map.SpawnItem(npc.itemNames[map.rand.Next(npc.itemNames.Length)], npc.spawnChance, npc.pos);
                                             }
                                         }
 
-                                        n1.invincibleTimer = 300;
+                                        npc.invincibleTimer = 300;
 
                                         sound.PlaySfx(weapons[selectedWeapon].hitSound);
                                     }
@@ -738,49 +738,49 @@ namespace AdventureRpg {
                     }
                 }
 
-                foreach (Enemy e1 in map.enemies) {
-                    if (e1.invincibleTimer == 0) {
+                foreach (Enemy enemy in map.enemies) {
+                    if (enemy.invincibleTimer == 0) {
                         if (!weapons[selectedWeapon].isRanged) {
-                            if (weapons[selectedWeapon].attackCollision.Intersects(e1.collision)) {
+                            if (weapons[selectedWeapon].attackCollision.Intersects(enemy.collision)) {
                                 power += 1;
                                 if (power > maxPower) { power = maxPower; }
 
-                                e1.hp -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
-                                if (e1.hp <= 0) {
-                                    e1.hp = 0;
+                                enemy.hp -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
+                                if (enemy.hp <= 0) {
+                                    enemy.hp = 0;
                                 }
-                                if (e1.hp == 0) {
-                                    map.rand.Next(e1.itemReward.Length);
-                                    if (e1.itemReward[0] != "") {
-                                        map.SpawnItem(e1.itemReward, e1.pos);
+                                if (enemy.hp == 0) {
+                                    map.rand.Next(enemy.itemReward.Length);
+                                    if (enemy.itemReward[0] != "") {
+                                        map.SpawnItem(enemy.itemReward, enemy.pos);
                                     }
                                 }
-                                if (e1.hp >= e1.maxHp) {
-                                    e1.hp = e1.maxHp;
+                                if (enemy.hp >= enemy.maxHp) {
+                                    enemy.hp = enemy.maxHp;
                                 }
-                                e1.invincibleTimer = 300;
+                                enemy.invincibleTimer = 300;
 
-                                e1.bravery -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
-                                if (e1.bravery <= 0) {
-                                    e1.bravery = 0;
+                                enemy.bravery -= weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge;
+                                if (enemy.bravery <= 0) {
+                                    enemy.bravery = 0;
                                 }
-                                e1.stunResist -= weapons[selectedWeapon].stun;
-                                if (e1.stunResist <= 0) { e1.stunResist = 0; }
-                                if (e1.stunResist == 0 || e1.bravery == 0) {
-                                    if (e1.recoverTimer == 0) {
-                                        e1.recoverTimer = e1.stunRate;
+                                enemy.stunResist -= weapons[selectedWeapon].stun;
+                                if (enemy.stunResist <= 0) { enemy.stunResist = 0; }
+                                if (enemy.stunResist == 0 || enemy.bravery == 0) {
+                                    if (enemy.recoverTimer == 0) {
+                                        enemy.recoverTimer = enemy.stunRate;
                                     }
                                 }
 
-                                map.counters.Add(new Counter(Math.Abs(weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge), e1.pos, Color.White));
+                                map.counters.Add(new Counter(Math.Abs(weapons[selectedWeapon].attack + weapons[selectedWeapon].attackCharge), enemy.pos, Color.White));
 
                                 sound.PlaySfx(weapons[selectedWeapon].hitSound);
 
-                                if (e1.hp <= 0) {
-                                    xp += e1.xp;
-                                    gold += e1.goldReward;
+                                if (enemy.hp <= 0) {
+                                    xp += enemy.xp;
+                                    gold += enemy.goldReward;
 
-                                    map.counters.Add(new Counter("+" + e1.goldReward + " G", e1.pos + new Vector2(16, 0), new Color(255, 255, 0)));
+                                    map.counters.Add(new Counter("+" + enemy.goldReward + " G", enemy.pos + new Vector2(16, 0), new Color(255, 255, 0)));
                                 }
 
                                 if (xp >= neededXp) {
@@ -794,18 +794,18 @@ namespace AdventureRpg {
 
             //Enemies
 
-            foreach (Enemy e1 in map.enemies) {
-                if (e1.attackTimer > 0 && invincibleTimer == 0) {
-                    if (e1.weapons[0].attackCollision.Intersects(collision)) {
+            foreach (Enemy enemy in map.enemies) {
+                if (enemy.attackTimer > 0 && invincibleTimer == 0) {
+                    if (enemy.weapons[0].attackCollision.Intersects(collision)) {
                         if (isCharging) {
-                            hp -= e1.weapons[0].attack / 2;
+                            hp -= enemy.weapons[0].attack / 2;
 
-                            map.counters.Add(new Counter(Math.Abs(e1.weapons[0].attack) / 2, pos, Color.Pink));
+                            map.counters.Add(new Counter(Math.Abs(enemy.weapons[0].attack) / 2, pos, Color.Pink));
                         }
                         else {
-                            hp -= e1.weapons[0].attack;
+                            hp -= enemy.weapons[0].attack;
 
-                            map.counters.Add(new Counter(Math.Abs(e1.weapons[0].attack), pos, Color.Pink));
+                            map.counters.Add(new Counter(Math.Abs(enemy.weapons[0].attack), pos, Color.Pink));
                         }
                         if (hp <= 0) { hp = 0; }
 
@@ -813,7 +813,7 @@ namespace AdventureRpg {
                     }
                 }
 
-                foreach (Magick m in e1.magicks) {
+                foreach (Magick m in enemy.magicks) {
                     foreach (Particle particle in m.particles) {
                         if (particle.collision.Intersects(collision)) {
                             hp -= m.hpDamage;
@@ -875,22 +875,22 @@ namespace AdventureRpg {
             for (int x1 = tiles.GetLowerBound(0); x1 <= uboundX; x1++) {
                 for (int y1 = tiles.GetLowerBound(1); y1 <= uboundY; y1++) {
                     for (int z1 = tiles.GetLowerBound(2); z1 <= uboundZ; z1++) {
-                        Tile t1 = tiles[x1, y1, z1];
-                        if (t1.collidable) {
-                            if (t1.collision.Intersects(collision)) {
-                                if (pos.X > t1.collision.X && pos.X < t1.collision.X + t1.collision.Width) {
-                                    if (pos.Y < t1.collision.Y + t1.collision.Height / 2) {
+                        Tile tile = tiles[x1, y1, z1];
+                        if (tile.collidable) {
+                            if (tile.collision.Intersects(collision)) {
+                                if (pos.X > tile.collision.X && pos.X < tile.collision.X + tile.collision.Width) {
+                                    if (pos.Y < tile.collision.Y + tile.collision.Height / 2) {
                                         pos.Y -= buffedSpeed;
                                     }
-                                    if (pos.Y > t1.collision.Y + t1.collision.Height / 2) {
+                                    if (pos.Y > tile.collision.Y + tile.collision.Height / 2) {
                                         pos.Y += buffedSpeed;
                                     }
                                 }
-                                else if (pos.Y > t1.collision.Y && pos.Y < t1.collision.Y + t1.collision.Height) {
-                                    if (pos.X < t1.collision.X + t1.collision.Width / 2) {
+                                else if (pos.Y > tile.collision.Y && pos.Y < tile.collision.Y + tile.collision.Height) {
+                                    if (pos.X < tile.collision.X + tile.collision.Width / 2) {
                                         pos.X -= buffedSpeed;
                                     }
-                                    if (pos.X > t1.collision.X + t1.collision.Width / 2) {
+                                    if (pos.X > tile.collision.X + tile.collision.Width / 2) {
                                         pos.X += buffedSpeed;
                                     }
                                 }

@@ -19,17 +19,17 @@ namespace AdventureRpg
         public string name;
 		public List<Texture2D> panes;
 		public List<string> panePaths;
-		public List<string> t1;
-		public List<string> t2;
-		public List<string> t3;
+		public List<string> text_1;
+		public List<string> text_2;
+		public List<string> text_3;
 		public int tutPlace;
 
 		public Tutorial()
 		{
             panes=new List<Texture2D>();
-			t1=new List<string>();
-			t2=new List<string>();
-			t3=new List<string>();
+			text_1=new List<string>();
+			text_2=new List<string>();
+			text_3=new List<string>();
 		}
 
 		public Tutorial(string filename)
@@ -37,9 +37,9 @@ namespace AdventureRpg
 			this.name=filename;
 			panes=new List<Texture2D>();
 			panePaths=new List<string>();
-			t1=new List<string>();
-			t2=new List<string>();
-			t3=new List<string>();
+			text_1=new List<string>();
+			text_2=new List<string>();
+			text_3=new List<string>();
 			
 			timer=800;
 
@@ -48,9 +48,9 @@ namespace AdventureRpg
 			while(!reader.EndOfStream)
 			{
 			    panePaths.Add(reader.ReadLine());
-				t1.Add(reader.ReadLine());
-				t2.Add(reader.ReadLine());
-				t3.Add(reader.ReadLine());
+				text_1.Add(reader.ReadLine());
+				text_2.Add(reader.ReadLine());
+				text_3.Add(reader.ReadLine());
 			}
 			reader.Close();
         }
@@ -86,9 +86,9 @@ namespace AdventureRpg
 
 			batch.Draw(window.messageTex, new Rectangle(32,304,576,128), Color.White);
 			
-			font.Draw(batch, font.medium, t1[tutPlace]??"", new Vector2(80,320));
-			font.Draw(batch, font.medium, t2[tutPlace]??"", new Vector2(80,352));
-			font.Draw(batch, font.medium, t3[tutPlace]??"", new Vector2(80,384));
+			font.Draw(batch, font.medium, text_1[tutPlace]??"", new Vector2(80,320));
+			font.Draw(batch, font.medium, text_2[tutPlace]??"", new Vector2(80,352));
+			font.Draw(batch, font.medium, text_3[tutPlace]??"", new Vector2(80,384));
         }
     }
 }
