@@ -4205,7 +4205,7 @@ namespace AdventureRpg
 		public void LoadBattle(bool nonEscapable)
 		{
 			// Play Battle Music
-			lastSound = sound.bgm.Name.ToString();
+			lastSound = sound.bgm.Name;
 			battleNonEscapable = nonEscapable;
 			if (nonEscapable == false)
 			{

@@ -171,10 +171,10 @@ namespace AdventureRpg
                     line = line.Substring( 0, line.Length - 1 );
                 writer.WriteLine( line );
 
-                writer.WriteLine( sound.bgm.Name.ToString( ) );
+                writer.WriteLine( sound.bgm.Name );
                 try
                 {
-                    writer.WriteLine( sound.bgs.Name.ToString( ) );
+                    writer.WriteLine( sound.bgs.Name );
                 }
                 catch
                 {
