@@ -20,11 +20,11 @@ namespace TEA
         // Adds an Item to the player's inventory.
         public void Add(string name, int amount, List<Item> items)
         {
-            int null_check=0;
+            int slots_since_match=0;
 
             for(int item_slot=0;item_slot<items.Count;item_slot++)
             {
-                null_check++;
+                slots_since_match++;
                 // If this item is already in the player's inventory,
                 if(items[item_slot].name==name)
                 {
@@ -32,12 +32,12 @@ namespace TEA
                     items[item_slot].count+=amount;
                     if(items[item_slot].count>99)
                         items[item_slot].count=99;
-                    null_check=0;
+                    slots_since_match=0;
                 }
             }
             
             // Add this new item to the inventory.
-            if(null_check==items.Count)
+            if(slots_since_match==items.Count)
             {
                 items.Add(new Item(name));
                 items[items.Count-1].count+=amount;
