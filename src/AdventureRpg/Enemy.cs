@@ -206,7 +206,7 @@ namespace AdventureRpg
                 tacticTimer -= gametime.ElapsedGameTime.Milliseconds;
                 if (tacticTimer <= 0) { tacticTimer = 0; }
             }
-            if (tacticTimer == 0)
+            if (tacticTimer == 0 && currentState != CurrentState.Appearing)
             {
                 int x = map.rand.Next(3);
                 if (x == 0 && tacticTimer == 0)

@@ -135,7 +135,7 @@ namespace AdventureRpg
 
         public void Update(GameTime gametime)
         {
-            if (this.walkSpeed != Vector2.Zero)
+            if ((int)Math.Abs(this.walkSpeed.X) + (int)Math.Abs(this.walkSpeed.Y) != 0)
             {
                 this.lifespan += (int)Math.Abs(this.walkSpeed.X);
                 this.lifespan += (int)Math.Abs(this.walkSpeed.Y);

@@ -296,7 +296,7 @@ namespace AdventureRpg {
                                             }
                                         }
 
-                                        map.items.Remove(map.items[i]);
+                                        map.items.Remove(map.items[i--]);
                                         interacted = true;
                                         attackTimer = 500;
                                     }
@@ -481,7 +481,7 @@ namespace AdventureRpg {
 
                                         w.explosions.Add(new Explosion(w.explosionType, currentAnimation, pa.pos));
 
-                                        sound.PlaySfx(weapons[selectedWeapon].hitSound);
+                                        sound.PlaySfx(w.hitSound);
                                     }
                                 }
                             }
@@ -525,7 +525,7 @@ namespace AdventureRpg {
                                 if (w.attack != 0) { map.counters.Add(new Counter(Math.Abs(w.attack + w.attackCharge), enemy.pos, Color.White)); }
                                 if (w.stun != 0) { map.counters.Add(new Counter(Math.Abs(w.stun), enemy.pos + new Vector2(16, 0), Color.Yellow)); }
 
-                                sound.PlaySfx(weapons[selectedWeapon].hitSound);
+                                sound.PlaySfx(w.hitSound);
 
                                 if (enemy.hp <= 0) {
                                     xp += enemy.xp;
@@ -562,7 +562,7 @@ namespace AdventureRpg {
 
                                         w.explosions.Add(new Explosion(w.explosionType, currentAnimation, pa.pos));
 
-                                        sound.PlaySfx(weapons[selectedWeapon].hitSound);
+                                        sound.PlaySfx(w.hitSound);
                                     }
                                 }
                             }
@@ -901,8 +901,10 @@ namespace AdventureRpg {
             }
             }
 
-            if (!isCharging) {
-                weapons[selectedWeapon].attackCharge = 0;
+            if (!isCharging && attackTimer == 0) {
+                foreach (Weapon w in weapons) {
+                    w.attackCharge = 0;
+                }
             }
         }
 

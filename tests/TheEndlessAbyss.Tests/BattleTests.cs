@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using AdventureRpg;
 using Microsoft.Xna.Framework;
@@ -71,6 +73,55 @@ namespace TheEndlessAbyss.Tests
                 yield return g.WaitUntil(() => wolf.hp == 0, "the killing arrow", 10);
                 Assert.Equal((24, 305, 2), (player.xp, g.Get<Menu>("menu").gold, player.level));
             }
+        }
+
+        [Fact]
+        public void A_charged_swing_hurts_by_its_charge_on_any_frame_of_the_swing()
+        {
+            GameRunner.Run(Script);
+
+            static IEnumerable Script(GameRunner g)
+            {
+                yield return Steps.NewGame(g);
+                yield return Steps.BanditBattle(g);
+                Player player = g.Get<Player>("player");
+                Enemy wolf = Steps.Duel(g);
+                Steps.Away(g);
+                player.power = 32;
+                yield return g.Hold(Keys.RightAlt, 1);
+                Assert.True(player.isCharging);
+                yield return g.Hold(Keys.Space, 1); // released with the wolf out of reach
+                wolf.pos = player.pos + new Vector2(40, 0);
+                yield return g.WaitUntil(() => wolf.hp < wolf.maxHp, "the late hit", 10);
+                Assert.Equal(0, wolf.hp); // 3 hp: the sword's 2 and its charge
+            }
+        }
+
+        static readonly GameTime Frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+
+        [Fact]
+        public void A_shot_slower_than_a_pixel_a_frame_still_ends_at_its_life()
+        {
+            Particle shot = new Particle(Vector2.Zero, "WalkEast", 0.5f, 20);
+            for (int i = 0; i < 20; i++)
+            {
+                shot.Update(Frame);
+            }
+            Assert.True(shot.isDone);
+        }
+
+        [Fact]
+        public void A_new_enemy_grows_to_its_full_width_before_it_takes_a_tactic()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            Enemy wolf = new Enemy("Dream Wolf");
+            Map map = new Map("Seaplains_Campsite", false);
+            map.rand = new Roll(0, 3); // the tactic roll comes up on every frame
+            while (wolf.currentState == Enemy.CurrentState.Appearing)
+            {
+                wolf.Update(Frame, new Player(), map);
+            }
+            Assert.Equal(wolf.animations[wolf.currentAnimation].result.Width, wolf.appearSize);
         }
 
         [Fact]

@@ -63,6 +63,25 @@ namespace TheEndlessAbyss.Tests
         }
 
         [Fact]
+        public void Space_picks_up_every_item_the_hero_stands_on()
+        {
+            GameRunner.Run(Script);
+
+            static IEnumerable Script(GameRunner g)
+            {
+                yield return Steps.NewGame(g);
+                Player player = g.Get<Player>("player");
+                Map map = g.Get<Map>("map");
+                map.items.Add(new Item("Herb Leaf", player.pos));
+                map.items.Add(new Item("Ginseng Leaf", player.pos));
+                yield return Steps.Ready(g);
+                yield return g.Press(Keys.Space);
+                Assert.Empty(map.items);
+                Assert.Equal((5, 5), (g.items[0].count, g.items[1].count));
+            }
+        }
+
+        [Fact]
         public void The_bandit_walks_his_path_three_whole_tiles_east_and_back_while_James_stands()
         {
             GameRunner.Run(Script);
