@@ -202,6 +202,7 @@ namespace AdventureRpg
 			firstLoadDone = false;
 			scene = new Scene();
 			// New Spritebatch
+			if (batch != null) batch.Dispose();
 			batch = new SpriteBatch(GraphicsDevice);
 
 			load_screens = new List<LoadScreen>();
@@ -590,7 +591,7 @@ namespace AdventureRpg
 
 						// Move Enemy If Collision Happens
 						// Check if it touches walls
-						bool collision = false;
+						bool collision = true;
 						foreach (Tile collisionTile in map.tiles)
 						{
 							if (collisionTile.collidable == true)
