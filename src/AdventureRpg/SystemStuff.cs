@@ -41,7 +41,7 @@ namespace AdventureRpg
 
                         if ( File.Exists( dir + "data_" + i + ".tea" ) )
                         {
-                            StreamReader reader = new StreamReader( dir + "data_" + i + ".tea" );
+                            using StreamReader reader = new StreamReader( dir + "data_" + i + ".tea" );
                             saveFiles[i].secondsPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
                             saveFiles[i].minutesPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
                             saveFiles[i].hoursPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
@@ -72,7 +72,7 @@ namespace AdventureRpg
             {
                 string dir = Path.Combine( container.Path, "SavedGames/" );
                 Directory.CreateDirectory( dir );
-                StreamWriter writer = new StreamWriter( dir + "data_" + slot + ".tea" );
+                using StreamWriter writer = new StreamWriter( dir + "data_" + slot + ".tea" );
                 writer.WriteLine( menu.secondsPlayed );
                 writer.WriteLine( menu.minutesPlayed );
                 writer.WriteLine( menu.hoursPlayed );            
@@ -213,7 +213,7 @@ namespace AdventureRpg
             {
                 string dir = Path.Combine( container.Path, "SavedGames/" );
                 Directory.CreateDirectory( dir );
-                StreamReader reader = new StreamReader( dir + "data_" + slot + ".tea" );
+                using StreamReader reader = new StreamReader( dir + "data_" + slot + ".tea" );
                 menu.secondsPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
                 menu.minutesPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
                 menu.hoursPlayed = int.Parse( reader.ReadLine( ), CultureInfo.InvariantCulture );
@@ -361,7 +361,7 @@ namespace AdventureRpg
             {
                 string dir = Path.Combine( container.Path, "SavedGames/MapData/Current/" );
                 Directory.CreateDirectory( dir );
-                StreamWriter writer = new StreamWriter( dir + map.name + ".tea" );
+                using StreamWriter writer = new StreamWriter( dir + map.name + ".tea" );
                 String line = "";
                 foreach ( Npc npc in map.npcs )
                 {
@@ -381,7 +381,7 @@ namespace AdventureRpg
             {
                 string dir = Path.Combine( container.Path, "SavedGames/MapData/Current/" );
                 Directory.CreateDirectory( dir );
-                StreamReader reader = new StreamReader( dir + map.name + ".tea" );
+                using StreamReader reader = new StreamReader( dir + map.name + ".tea" );
                 String[] split = reader.ReadLine().Split('#');
                 int count = 0;
                 foreach (Npc npc in map.npcs)

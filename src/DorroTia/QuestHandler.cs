@@ -13,7 +13,7 @@ namespace DorroTia
                 string saveGameDirectory = Path.Combine(container.Path, "Data/SavedGames/");
                 Directory.CreateDirectory(saveGameDirectory);
 
-                StreamWriter writer = new StreamWriter(saveGameDirectory + "Quests_" + slot + ".tea");
+                using StreamWriter writer = new StreamWriter(saveGameDirectory + "Quests_" + slot + ".tea");
                 foreach(Quest q in quests)
                 {
                     writer.WriteLine(q.name);
@@ -32,7 +32,7 @@ namespace DorroTia
                 string saveGameDirectory = Path.Combine(container.Path, "Data/SavedGames/");
                 Directory.CreateDirectory(saveGameDirectory);
 
-                StreamReader reader = new StreamReader(saveGameDirectory + "Quests_" + slot + ".tea");
+                using StreamReader reader = new StreamReader(saveGameDirectory + "Quests_" + slot + ".tea");
                 while (!reader.EndOfStream)
                 {
                     quests.Add(new Quest(reader.ReadLine()));

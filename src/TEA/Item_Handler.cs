@@ -41,6 +41,8 @@ namespace TEA
             {
                 items.Add(new Item(name));
                 items[items.Count-1].count+=amount;
+                if(items[items.Count-1].count>99)
+                    items[items.Count-1].count=99;
             }
         }
 
@@ -94,7 +96,7 @@ namespace TEA
                 // Create the data directory if it doesn't exist.
                 Directory.CreateDirectory(saveGameDirectory);
 
-                StreamWriter writer=new StreamWriter(saveGameDirectory+"Items_"+slot+".tea");
+                using StreamWriter writer=new StreamWriter(saveGameDirectory+"Items_"+slot+".tea");
                 foreach(Item item in items)
                 {
                     writer.WriteLine(item.name);
@@ -129,7 +131,7 @@ namespace TEA
 	            // If the file exists,
 	            if(File.Exists(saveGameDirectory+"Items_"+slot+".tea"))
 	            {
-	                StreamReader reader=new StreamReader(saveGameDirectory+"Items_"+slot+".tea");
+	                using StreamReader reader=new StreamReader(saveGameDirectory+"Items_"+slot+".tea");
 	                while(!reader.EndOfStream)
 	                {
 	                    Add(reader.ReadLine(), int.Parse(reader.ReadLine(), System.Globalization.CultureInfo.InvariantCulture), items);

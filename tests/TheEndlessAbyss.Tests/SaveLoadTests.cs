@@ -33,10 +33,12 @@ namespace TheEndlessAbyss.Tests
                 Assert.Equal(npcData, File.ReadAllLines(Path.Combine(saves, "MapData", "Maps_2", "Seaplains_Campsite.tea"))[0]);
                 Assert.Equal((7, "Zachary Rickettz", 1, null), (system.saveFiles.Count, system.saveFiles[2].playerName, system.saveFiles[2].level, system.saveFiles[0].playerName));
 
+                File.WriteAllText(Path.Combine(saves, "data_4.tea"), "1\n"); // a save cut short
                 yield return g.Press(Keys.Escape);
                 yield return Steps.Down(g, 5);
                 yield return g.Press(Keys.Enter); // the Journal again: the same seven slots
                 Assert.Equal(7, system.saveFiles.Count);
+                using (new FileStream(Path.Combine(saves, "data_4.tea"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { } // read and closed
                 Assert.False(g.Get<Menu>("menu").saveFailed);
 
                 Directory.CreateDirectory(Path.Combine(saves, "data_3.tea")); // a slot that can't be written
