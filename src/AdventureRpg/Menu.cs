@@ -78,12 +78,12 @@ namespace AdventureRpg
 
                     if (currentState == Menu.CurrentState.Config && layer == 1)
                     {
-                        if (pos[0].Y == 0 && Main.screenSize.Y >= 0)
+                        if (pos[0].Y == 0 && Main.screenSize.Y > 0)
                         {
                             Main.screenSize.Y -= 1;
                         }
 
-                        if (pos[0].Y == 1 && Main.screenSize.Height >= 240)
+                        if (pos[0].Y == 1 && Main.screenSize.Height > 240)
                         {
                             Main.screenSize.Height -= 1;
                         }
@@ -163,12 +163,12 @@ namespace AdventureRpg
 
                         if (layer == 1)
                         {
-                            if (pos[0].Y == 0 && Main.screenSize.Y <= 240)
+                            if (pos[0].Y == 0 && Main.screenSize.Y < 240)
                             {
                                 Main.screenSize.Y += 1;
                             }
 
-                            if (pos[0].Y == 1 && Main.screenSize.Height <= 480)
+                            if (pos[0].Y == 1 && Main.screenSize.Height < 480)
                             {
                                 Main.screenSize.Height += 1;
                             }
@@ -192,12 +192,12 @@ namespace AdventureRpg
 
                     if (currentState == Menu.CurrentState.Config && layer == 1)
                     {
-                        if (pos[0].Y == 0 && Main.screenSize.X >= 0)
+                        if (pos[0].Y == 0 && Main.screenSize.X > 0)
                         {
                             Main.screenSize.X -= 1;
                         }
 
-                        if (pos[0].Y == 1 && Main.screenSize.Width >= 320)
+                        if (pos[0].Y == 1 && Main.screenSize.Width > 320)
                         {
                             Main.screenSize.Width -= 1;
                         }
@@ -227,12 +227,12 @@ namespace AdventureRpg
 
                         if (layer == 1)
                         {
-                            if (pos[0].Y == 0 && Main.screenSize.X <= 320)
+                            if (pos[0].Y == 0 && Main.screenSize.X < 320)
                             {
                                 Main.screenSize.X += 1;
                             }
 
-                            if (pos[0].Y == 1 && Main.screenSize.Width <= 640)
+                            if (pos[0].Y == 1 && Main.screenSize.Width < 640)
                             {
                                 Main.screenSize.Width += 1;
                             }
@@ -278,6 +278,7 @@ namespace AdventureRpg
                             }
                             catch
                             {
+                                saveFailed = true;
                             }
 
                         }
@@ -307,8 +308,8 @@ namespace AdventureRpg
                                 {
                                     if (player.items[i] == items[(int)pos[0].Y])
                                     {
-                                        player.items.Remove(player.items[i]);
-                                        player.items.Add(items[(int)pos[0].Y]);
+                                        player.items[i] = player.items[(int)pos[1].Y];
+                                        player.items[(int)pos[1].Y] = items[(int)pos[0].Y];
                                         exists = true;
                                     }
                                 }
@@ -378,8 +379,8 @@ namespace AdventureRpg
                                 {
                                     if (player.magicks[i] == magicks[(int)pos[0].Y])
                                     {
-                                        player.magicks.Remove(player.magicks[i]);
-                                        player.magicks.Add(magicks[(int)pos[0].Y]);
+                                        player.magicks[i] = player.magicks[(int)pos[1].Y];
+                                        player.magicks[(int)pos[1].Y] = magicks[(int)pos[0].Y];
                                         exists = true;
                                     }
                                 }

@@ -144,6 +144,7 @@ namespace AdventureRpg
                                 }
                                 catch
                                 {
+                                    currentState = CurrentState.Hub;
                                     timer = clickDelay;
                                     pos.Y = 0;
                                 }

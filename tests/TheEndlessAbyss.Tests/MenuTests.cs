@@ -1,5 +1,6 @@
 using System.Collections;
 using AdventureRpg;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -31,6 +32,20 @@ namespace TheEndlessAbyss.Tests
                 yield return g.Press(Keys.Enter); // the cursor is back on Herb Leaf
                 yield return g.Press(Keys.Enter);
                 Assert.Equal(new[] { herb }, player.items);
+                Item ginseng = g.items[1];
+                player.maxItems = 2; // a second slot, as level 5 gives
+                yield return Steps.Down(g, 1);
+                yield return g.Press(Keys.Enter);
+                yield return Steps.Down(g, 1);
+                yield return g.Press(Keys.Enter); // Ginseng Leaf into the second slot
+                yield return Steps.Down(g, 1);
+                yield return g.Press(Keys.Enter);
+                yield return g.Press(Keys.Up);
+                yield return g.Press(Keys.Enter); // and into the first: the two trade places
+                Assert.Equal(new[] { ginseng, herb }, player.items);
+                yield return g.Press(Keys.Enter);
+                yield return g.Press(Keys.Enter); // Herb Leaf back into the first
+                Assert.Equal(new[] { herb, ginseng }, player.items);
 
                 yield return g.Press(Keys.Escape);
                 yield return Steps.Down(g, 6);
@@ -80,6 +95,19 @@ namespace TheEndlessAbyss.Tests
                 yield return g.Press(Keys.Enter);
                 Assert.Equal(Menu.CurrentState.Magick, menu.currentState);
 
+                yield return g.Press(Keys.Escape);
+                yield return Steps.Down(g, 4);
+                yield return g.Press(Keys.Enter); // Config, on the hub's row 4
+                for (int i = 0; i < 4; i++)
+                {
+                    yield return g.Press(Keys.Up, 10);
+                }
+                yield return g.Press(Keys.Enter); // Screen Pos
+                Main.screenSize = new Rectangle(320, 0, 608, 448); // at its top and right limits
+                yield return g.Press(Keys.Up, 10);
+                yield return g.Press(Keys.Right, 10);
+                Assert.Equal(new Rectangle(320, 0, 608, 448), Main.screenSize);
+                yield return g.Press(Keys.Escape);
                 yield return g.Press(Keys.Escape);
                 yield return Steps.Down(g, 7);
                 yield return g.Press(Keys.Enter); // ExitGame
