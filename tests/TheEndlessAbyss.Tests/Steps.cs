@@ -95,13 +95,13 @@ namespace TheEndlessAbyss.Tests
             yield return g.Press(Keys.Space);
         }
 
-        /// <summary>After LoadMap: waits out the fade and dismisses the load screen shown one time in five.</summary>
+        /// <summary>After LoadMap: waits out the fade and dismisses the load screen shown one time in five (with any left visible when credits took over an earlier one).</summary>
         public static IEnumerable Arrive(GameRunner g)
         {
             yield return g.WaitUntil(() => Main.currentState != Main.CurrentState.Transition, "the fade");
             if (Main.currentState == Main.CurrentState.LoadScreen)
             {
-                yield return g.WaitUntil(() => g.load_screens.Single(s => s.isVisible).timer == 0, "the load screen to take input");
+                yield return g.WaitUntil(() => g.load_screens.Where(s => s.isVisible).All(s => s.timer == 0), "the load screen to take input");
                 yield return g.Press(Keys.Space);
             }
             yield return g.WaitFor(Main.CurrentState.Explore);
